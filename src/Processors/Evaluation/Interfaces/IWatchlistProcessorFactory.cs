@@ -1,0 +1,10 @@
+namespace CysaRio.AgencyPortal.Logic.Processors.Evaluation.Interfaces
+{
+	public interface IWatchlistProcessorFactory
+	{
+		/// <summary>
+		/// Each call returns a processor instance.
+		/// </summary>
+		IWatchlistProcessor Create();
+	}
+}

@@ -1,0 +1,259 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.Extensions.Logging;
+using CysaRio.AgencyPortal.Logic.Catalogs;
+using CysaRio.AgencyPortal.Logic.Entities;
+using CysaRio.AgencyPortal.Logic.Enums;
+using CysaRio.AgencyPortal.Logic.Persistence;
+using CysaRio.AgencyPortal.Logic.Services.Requests;
+using CysaRio.AgencyPortal.Logic.Services.Responses;
+using CysaRio.Helpers.PortalLogic.Services;
+
+namespace CysaRio.AgencyPortal.Logic.Services;
+
+/// <summary>
+/// Service for role and permission management operations.
+/// </summary>
+public class PermissionService : IPermissionService
+{
+    private readonly ILogger<PermissionService> _logger;
+    private readonly PermissionsPersistence persistence;
+
+    /// <summary>
+    /// Initializes a new instance of the <see cref="PermissionService"/> class.
+    /// </summary>
+    /// <param name="logger">Logger instance.</param>
+    /// <param name="persistence">Permissions persistence.</param>
+    public PermissionService(ILogger<PermissionService> logger, PermissionsPersistence persistence)
+    {
+        _logger = logger;
+        this.persistence = persistence;
+    }
+
+    /// <summary>
+    /// Gets all permissions for a specific role.
+    /// </summary>
+    /// <param name="request">Request parameters containing role ID.</param>
+    /// <returns>Role permission details if successful.</returns>
+    public ServiceResponse<GetRolePermissionsResponse> GetRolePermissions(ServiceRequest<GetRolePermissionsRequest> request)
+    {
+        var response = new ServiceResponse<GetRolePermissionsResponse>();
+        
+        // On any exception the error is only logged: the caller gets a response with no data and
+        // no error added, unlike the agency and catalog services, which add the message.
+        try
+        {
+            // Every stored permission is listed, granted or not; IsGranted marks only those the
+            // role holds with its grant flag set.
+            var permissions = persistence.GetAllPermissions();
+            // Role permissions are filtered by the role cast to PortalRole, so a RoleId with no
+            // matching enum member still runs but matches no stored rows, and every permission
+            // comes back with IsGranted false.
+            var rolePermissions = GetSampleRolePermissions((PortalRole)request.RequestData.RoleId);
+            
+            response.ResponseData = new GetRolePermissionsResponse
+            {
+                RoleId = request.RequestData.RoleId,
+                RoleName = GetRoleName(request.RequestData.RoleId),
+                Permissions = permissions.Select(p => new RolePermissionDto
+                {
+                    PermissionId = p.PermissionId,
+                    Name = p.Title ?? string.Empty,
+                    Code = p.Code ?? string.Empty,
+                    Description = p.Description ?? string.Empty,
+                    Category = p.Category ?? string.Empty,
+                    IsGranted = rolePermissions.Any(rp => rp.PermissionId == p.PermissionId && (int)rp.RoleId == request.RequestData.RoleId && rp.IsGranted)
+                }).ToList()
+            };
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Error getting role permissions for role {RoleId}", request.RequestData.RoleId);
+        }
+        
+        return response;
+    }
+
+    /// <summary>
+    /// Updates a single role permission using the stored procedure.
+    /// </summary>
+    /// <param name="request">Request parameters containing role ID, permission ID, and granted status.</param>
+    /// <returns>True if update was successful.</returns>
+    public ServiceResponse<bool> UpdateRolePermission(ServiceRequest<UpdateRolePermissionRequest> request)
+    {
+        var response = new ServiceResponse<bool>();
+        
+        try
+        {
+            var roleId = request.RequestData.RoleId;
+            var permissionId = request.RequestData.PermissionId;
+            var isGranted = request.RequestData.IsGranted;
+            
+            // The roleId, permissionId and isGranted values go to persistence unchecked;
+            // ResponseData turns true only when this call returns without throwing, so false means
+            // the update failed.
+            persistence.UpdateRolePermission(roleId, permissionId, isGranted);
+            response.ResponseData = true;
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Error updating role permission");
+        }
+        
+        return response;
+    }
+
+    /// <summary>
+    /// Gets permissions organized by category.
+    /// </summary>
+    /// <param name="request">Request parameters containing optional category filter.</param>
+    /// <returns>Permissions organized by category.</returns>
+    public ServiceResponse<List<PermissionCategoryDto>> GetPermissionsByCategory(ServiceRequest<GetPermissionsByCategoryRequest> request)
+    {
+        var response = new ServiceResponse<List<PermissionCategoryDto>>();
+        
+        try
+        {
+            // Return sample data organized by category
+            var allPermissions = GetSamplePermissions();
+            // A null or empty category means no filter; any other value must equal a Category
+            // exactly, case included, or the result is an empty list.
+            var filteredPermissions = string.IsNullOrEmpty(request.RequestData.Category) 
+                ? allPermissions 
+                : allPermissions.Where(p => p.Category == request.RequestData.Category);
+            
+            var categories = filteredPermissions
+                .GroupBy(p => p.Category)
+                .Select(g => new PermissionCategoryDto
+                {
+                    Category = g.Key,
+                    Permissions = g.Select(p => new RolePermissionDto
+                    {
+                        PermissionId = p.PermissionId,
+                        Name = p.Code, // Using Code for Name as there's no separate name property
+                        Description = p.Description,
+                        Category = p.Category,
+                        IsGranted = false // Default to false for category view
+                    }).ToList()
+                })
+                .ToList();
+            
+            response.ResponseData = categories;
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Error getting permissions by category");
+        }
+        
+        return response;
+    }
+
+    /// <summary>
+    /// Returns persisted entities as they are; on failure ResponseData stays at its default and
+    /// only a log entry records the error.
+    /// </summary>
+    public ServiceResponse<List<Permission>> GetAllPermissions()
+    {
+        var response = new ServiceResponse<List<Permission>>();
+        
+        try
+        {
+            var permissions = persistence.GetAllPermissions();
+            response.ResponseData = permissions;
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Error getting all permissions");
+        }
+        
+        return response;
+    }
+
+    #region Private Methods
+
+    /// <summary>
+    /// Gets sample permissions for demonstration.
+    /// </summary>
+    /// <returns>List of sample permissions.</returns>
+    private List<Permission> GetSamplePermissions()
+    {
+        return new List<Permission>
+        {
+            // User Management
+            new Permission { PermissionId = 1, Code = "View Users", Description = "View user list and details", Category = "User Management" },
+            new Permission { PermissionId = 2, Code = "Create Users", Description = "Create new user accounts", Category = "User Management" },
+            new Permission { PermissionId = 3, Code = "Edit Users", Description = "Modify existing user accounts", Category = "User Management" },
+            new Permission { PermissionId = 4, Code = "Delete Users", Description = "Delete user accounts", Category = "User Management" },
+            new Permission { PermissionId = 5, Code = "Reset Passwords", Description = "Reset user passwords", Category = "User Management" },
+
+            // Quote Management
+            new Permission { PermissionId = 6, Code = "View Quotes", Description = "View quote list and details", Category = "Quote Management" },
+            new Permission { PermissionId = 7, Code = "Create Quotes", Description = "Create new quotes", Category = "Quote Management" },
+            new Permission { PermissionId = 8, Code = "Edit Quotes", Description = "Modify existing quotes", Category = "Quote Management" },
+            new Permission { PermissionId = 9, Code = "Delete Quotes", Description = "Delete quotes", Category = "Quote Management" },
+            new Permission { PermissionId = 10, Code = "Approve Quotes", Description = "Approve quotes for processing", Category = "Quote Management" },
+
+            // Policy Management
+            new Permission { PermissionId = 11, Code = "View Policies", Description = "View policy list and details", Category = "Policy Management" },
+            new Permission { PermissionId = 12, Code = "Create Policies", Description = "Create new policies", Category = "Policy Management" },
+            new Permission { PermissionId = 13, Code = "Edit Policies", Description = "Modify existing policies", Category = "Policy Management" },
+            new Permission { PermissionId = 14, Code = "Cancel Policies", Description = "Cancel active policies", Category = "Policy Management" },
+            new Permission { PermissionId = 15, Code = "Renew Policies", Description = "Renew expiring policies", Category = "Policy Management" },
+
+            // Reporting
+            new Permission { PermissionId = 16, Code = "View Reports", Description = "Access reporting dashboard", Category = "Reporting" },
+            new Permission { PermissionId = 17, Code = "Generate Reports", Description = "Generate custom reports", Category = "Reporting" },
+            new Permission { PermissionId = 18, Code = "Export Reports", Description = "Export reports to various formats", Category = "Reporting" },
+            new Permission { PermissionId = 19, Code = "Schedule Reports", Description = "Schedule automated report generation", Category = "Reporting" },
+
+            // System Administration
+            new Permission { PermissionId = 20, Code = "Manage Permissions", Description = "Manage user roles and permissions", Category = "System Administration" },
+            new Permission { PermissionId = 21, Code = "System Configuration", Description = "Configure system settings", Category = "System Administration" },
+            new Permission { PermissionId = 22, Code = "View Audit Logs", Description = "View system audit logs", Category = "System Administration" },
+            new Permission { PermissionId = 23, Code = "Backup System", Description = "Perform system backups", Category = "System Administration" },
+
+            // Customer Service
+            new Permission { PermissionId = 24, Code = "View Customer Info", Description = "View customer information", Category = "Customer Service" },
+            new Permission { PermissionId = 25, Code = "Process Payments", Description = "Process customer payments", Category = "Customer Service" },
+            new Permission { PermissionId = 26, Code = "Handle Claims", Description = "Process insurance claims", Category = "Customer Service" },
+            new Permission { PermissionId = 27, Code = "Send Communications", Description = "Send emails and notifications to customers", Category = "Customer Service" }
+        };
+    }
+
+    /// <summary>
+    /// Gets the stored role permissions for a role.
+    /// </summary>
+    /// <param name="roleId">The role ID.</param>
+    /// <returns>List of role permissions for the role.</returns>
+    private List<RolePermission> GetSampleRolePermissions(PortalRole roleId)
+    {
+        return [.. persistence.GetAllRolePermission().Where(X => X.RoleId == roleId)];
+
+    }
+
+    /// <summary>
+    /// Gets the role name for a given role ID.
+    /// </summary>
+    /// <param name="roleId">The role ID.</param>
+    /// <returns>The role name.</returns>
+    private string GetRoleName(int roleId)
+    {
+        return roleId switch
+        {
+            (int)PortalRole.SiteAdmin => "Site Admin",
+            (int)PortalRole.CompanyAdmin => "Company Admin",
+            (int)PortalRole.Manager => "Manager",
+            (int)PortalRole.Agent => "Agent",
+            (int)PortalRole.AgencyAdmin => "Agency Admin",
+            (int)PortalRole.Mailroom => "Mailroom",
+            (int)PortalRole.Underwriter => "Underwriter",
+            (int)PortalRole.CustomerService => "Customer Service",
+            (int)PortalRole.Marketing => "Marketing",
+            (int)PortalRole.Demo => "Demo",
+            (int)PortalRole.Auditor => "Auditor",
+            _ => "Unknown Role"
+        };
+    }
+    #endregion
+}
