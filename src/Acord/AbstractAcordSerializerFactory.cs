@@ -1,5 +1,4 @@
 using CysaRio.Acord.Serializers;
-using CysaRio.Quoting.Framework.Acord.Serializers;
 using CysaRio.Quoting.Framework.Services;
 using System;
 using System.Xml;

@@ -19,7 +19,7 @@ namespace CysaRio.AgencyPortal.Logic.Enums
 		Underwriter = 8,
 		[Display(Name = "Customer Service")]
 		CustomerService = 9,
-		Markeeting = 10,
+		Marketing = 10,
 		Demo = 89,
 		Auditor = 90
 	}

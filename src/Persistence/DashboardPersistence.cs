@@ -1,7 +1,6 @@
 using CysaRio.AgencyPortal.Logic.Entities;
 using CysaRio.AgencyPortal.Logic.Providers;
 using CysaRio.Helpers.Data;
-using CysaRio.Helpers.Extensions.Object;
 using CysaRio.Helpers.PortalLogic.Persistence;
 using System;
 using System.Collections.Generic;

@@ -1,12 +1,10 @@
 using CysaRio.AgencyPortal.Logic.Entities;
 using CysaRio.AgencyPortal.Logic.Providers;
 using CysaRio.Helpers.Data;
-using CysaRio.Helpers.Extensions.Object;
 
 namespace CysaRio.AgencyPortal.Logic.Persistence
 {
 	using CysaRio.Helpers.PortalLogic.Persistence;
-	using CysaRio.Quoting.Framework.Helpers;
 	using System;
 	using System.Collections.Generic;
 	using System.Data;

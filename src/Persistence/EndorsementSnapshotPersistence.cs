@@ -1,10 +1,8 @@
 using CysaRio.AgencyPortal.Logic.Entities;
 using CysaRio.AgencyPortal.Logic.Providers;
 using CysaRio.Helpers.Data;
-using CysaRio.Helpers.Extensions.Object;
 using CysaRio.Helpers.PortalLogic.Persistence;
 using CysaRio.Quoting.Framework.Entities;
-using CysaRio.Quoting.Framework.Helpers;
 using System;
 using System.Data;
 using System.Text.Json;

@@ -315,7 +315,7 @@ public class ProgramManagementPersistence : AbstractPersistence, IProgramManagem
             minimumMileageLiability: programDetails.MinimumMileageLiability,
             minimumMileageFullCoverage: programDetails.MinimumMileageFullCoverage,
             excessVehicles: programDetails.ExcessVehicles,
-            minimumMileageForeignLicense: programDetails.MinimumMileageForeignLicense,
+            mileageForeign: programDetails.MinimumMileageForeignLicense,
             maxDrivers: programDetails.MaxDrivers,
             maxVehicles: programDetails.MaxVehicles
         );
@@ -392,9 +392,9 @@ public class ProgramManagementPersistence : AbstractPersistence, IProgramManagem
             zipCodeId: zip.ZipCodeId,
             allowLiability: (int)zip.AllowLiability,
             allowPhysicalDamage: (int)zip.AllowPhysicalDamage,
-            minimumMileageLiability: zip.MinimumMileageLiability,
-            minimumMileageFullCoverage: zip.MinimumMileageFullCoverage,
-            minimumMileageForeignLicense: zip.MinimumMileageForeignLicense,
+            minMileageLiability: zip.MinimumMileageLiability,
+            minMileageFullCoverage: zip.MinimumMileageFullCoverage,
+            minMileageForeignLicense: zip.MinimumMileageForeignLicense,
             excessVehicles: zip.ExcessVehicles,
             maxDrivers: zip.MaxDrivers,
             maxVehicles: zip.MaxVehicles
@@ -411,7 +411,7 @@ public class ProgramManagementPersistence : AbstractPersistence, IProgramManagem
         RemoveAll();
         var dataTable = ListHelper.ToBasicDataTable(model.CountyIds);
         _provider.BulkEditCounties(
-            countyIds: dataTable,
+            countyIdValues: dataTable,
             allowLiability: (int?)model.AllowLiability,
             allowPhysicalDamage: (int?)model.AllowPhysicalDamage,
             minimumMileageLiability: model.MinimumMileageLiability,
@@ -420,7 +420,7 @@ public class ProgramManagementPersistence : AbstractPersistence, IProgramManagem
             excessVehicles: model.ExcessVehicles,
             maxDrivers: model.MaxDrivers,
             maxVehicles: model.MaxVehicles,
-            defaultZipCodes: model.DefaultZipCodes
+            resetZipCodes: model.DefaultZipCodes
         );
 
     }

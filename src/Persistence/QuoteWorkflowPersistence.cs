@@ -174,8 +174,8 @@ public class QuoteWorkflowPersistence : AbstractPersistence
             status: step.Status,
             startedAt: step.StartedAt,
             completedAt: step.CompletedAt,
-            error: step.ErrorMessage,
-            attempts: step.AttemptCount);
+            errorMessage: step.ErrorMessage,
+            attemptCount: step.AttemptCount);
     }
 
     /// <summary>

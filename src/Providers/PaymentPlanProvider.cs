@@ -1,5 +1,5 @@
 using Microsoft.Data.SqlClient;
-using CysaRio.Helpers.PortalLogic.Providers;
+using CysaRio.Quoting.Framework.Providers;
 using System.Data;
 using System.Data.Common;
 

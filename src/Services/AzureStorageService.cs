@@ -1,7 +1,6 @@
 using CysaRio.AgencyPortal.Logic.Entities;
 using CysaRio.AgencyPortal.Logic.Persistence;
 using CysaRio.AgencyPortal.Logic.Services.Requests;
-using CysaRio.Helpers.PortalLogic.Interface;
 using CysaRio.Helpers.PortalLogic.Services;
 using Microsoft.Extensions.Logging;
 

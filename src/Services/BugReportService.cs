@@ -2,7 +2,6 @@ using CysaRio.AgencyPortal.Logic.Entities;
 using CysaRio.AgencyPortal.Logic.Persistence;
 using CysaRio.AgencyPortal.Logic.Services.Requests;
 using CysaRio.Helpers.Data;
-using CysaRio.Helpers.PortalLogic.Interface;
 using CysaRio.Helpers.PortalLogic.Services;
 using Microsoft.Extensions.Logging;
 

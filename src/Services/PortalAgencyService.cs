@@ -1,5 +1,4 @@
 using CysaRio.AgencyPortal.Logic.Persistence;
-using CysaRio.AgencyPortal.Logic.Services.Interfaces;
 using CysaRio.AgencyPortal.Logic.Services.Requests;
 using CysaRio.Helpers.PortalLogic.Services;
 using CysaRio.Quoting.Framework.Entities;

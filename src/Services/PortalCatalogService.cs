@@ -3,7 +3,6 @@ using CysaRio.AgencyPortal.Logic.Persistence;
 using CysaRio.AgencyPortal.Logic.Services.Requests;
 using CysaRio.AgencyPortal.Logic.Services.Responses;
 using CysaRio.Helpers.PortalLogic.Services;
-using CysaRio.Helpers.Services;
 using CysaRio.Quoting.Framework.Entities;
 using CysaRio.Quoting.Framework.Enums;
 using Microsoft.Extensions.Logging;

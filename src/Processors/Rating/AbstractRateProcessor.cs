@@ -311,7 +311,7 @@ namespace CysaRio.AgencyPortal.Logic.Processors.Rating
                 WatchlistEvaluationResult matchResult = watchlistFactory.Create().EvaluateDriver(driver, this.ProgramId, location);
 
                 // Check if there was a match that blocked the driver
-                if (matchResult.HasMatches && matchResult.ResultType != WatchlistResultType.Pass)
+                if (matchResult.HasMatches && matchResult.ResultType != WatchlistResultType.Allow)
                 {
                     // Store the metadata here since that will convey the key information that was found
                     driver.Metadata ??= new(); // Should not need this....

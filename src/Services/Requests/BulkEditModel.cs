@@ -1,5 +1,4 @@
 using CysaRio.AgencyPortal.Logic.Enums;
-using CysaRio.AgencyPortal.Logic.Services.Abstraction;
 
 namespace CysaRio.AgencyPortal.Logic.Services.Requests;
 

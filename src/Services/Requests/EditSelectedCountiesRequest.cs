@@ -1,7 +1,6 @@
 using System.ComponentModel.DataAnnotations;
 using CysaRio.AgencyPortal.Logic.Entities;
 using CysaRio.AgencyPortal.Logic.Enums;
-using CysaRio.AgencyPortal.Logic.Services.Abstraction;
 
 namespace CysaRio.AgencyPortal.Logic.Services.Requests;
 

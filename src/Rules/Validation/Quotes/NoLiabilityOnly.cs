@@ -3,15 +3,9 @@ using CysaRio.Helpers.Extensions;
 using CysaRio.Helpers.PortalLogic.Rules;
 using CysaRio.Quoting.Framework.Catalogs;
 using CysaRio.Quoting.Framework.Entities;
-using CysaRio.Quoting.Framework.Extensions;
-using CysaRio.Quoting.Framework.Helpers;
-using CysaRio.Quoting.Framework.Programs;
-using CysaRio.Quoting.Framework.Ratings.v1;
 using CysaRio.Quoting.Framework.Services;
-using CysaRio.Quoting.Framework.Ratings;
 using System.Linq;
 using CysaRio.Quoting.Framework.Enums;
-using ValidationError = CysaRio.Quoting.Framework.Ratings.v1.ValidationError;
 
 namespace CysaRio.AgencyPortal.Logic.Rules.Validation.Quotes;
 
