@@ -10,11 +10,13 @@ namespace CysaRio.Sendgrid
         private readonly SendGridClient client;
 
         /// <summary>
-        /// host is the API's base address; null keeps SendGrid's own.
+        /// host is the API's base address; null keeps SendGrid's own. A null or empty key sends no
+        /// Authorization header, so the API refuses the call.
         /// </summary>
         public SendgridPersistence(string apiKey, string host = null)
         {
-            var options = new SendGridClientOptions { ApiKey = apiKey };
+            var options = new SendGridClientOptions();
+            if (!string.IsNullOrEmpty(apiKey)) options.ApiKey = apiKey;
             if (host != null) options.Host = host;
             client = new SendGridClient(options);
         }
