@@ -13,6 +13,9 @@ set -euo pipefail
 ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)"
 LOG_DIR="${PORTAL_LOG_DIR:-/tmp/portal-standins}"
 SQL_PORT="${PORTAL_SQL_PORT:-14333}"
+# The database named in PORTAL_PG_CONNECTION (default portal).
+PG_DB="$(sed -n 's/.*Database=\([^;]*\).*/\1/p' <<< "${PORTAL_PG_CONNECTION:-}")"
+PG_DB="${PG_DB:-portal}"
 PG_VERSION=15
 mkdir -p "$LOG_DIR"
 
@@ -46,13 +49,13 @@ pg_isready -q -h 127.0.0.1 -p 5432 || { log "PostgreSQL does not answer"; exit 1
 as_postgres() { runuser -u postgres -- "$@"; }
 # Password login on 127.0.0.1 (Debian's pg_hba.conf asks for a password there).
 as_postgres psql -q -c "ALTER USER postgres PASSWORD 'postgres'" >/dev/null
-if [ "$(as_postgres psql -tAc "SELECT 1 FROM pg_database WHERE datname = 'portal'")" != "1" ]; then
-    log "creating database portal"
-    as_postgres createdb portal
+if [ "$(as_postgres psql -tAc "SELECT 1 FROM pg_database WHERE datname = '$PG_DB'")" != "1" ]; then
+    log "creating database $PG_DB"
+    as_postgres createdb "$PG_DB"
 fi
 for f in "$ROOT"/db/*.sql; do
     [ -e "$f" ] || continue
-    PGOPTIONS="-c client_min_messages=warning" as_postgres psql -q -X -v ON_ERROR_STOP=1 --single-transaction -d portal < "$f" >/dev/null \
+    PGOPTIONS="-c client_min_messages=warning" as_postgres psql -q -X -v ON_ERROR_STOP=1 --single-transaction -d "$PG_DB" < "$f" >/dev/null \
         || { log "loading $(basename "$f") failed"; exit 1; }
 done
 log "PostgreSQL ready, db/ loaded"
