@@ -10,6 +10,20 @@ namespace CysaRio.Acord
         public List<PersDriver> PersDriver { get; set; }
         [XmlElement("PersVeh")]
         public List<PersVeh> PersVeh { get; set; }
+        [XmlElement("AccidentViolation")]
+        public List<AccidentViolation> AccidentViolation { get; set; }
+    }
+
+    /// <summary>
+    /// One accident or violation of the driver that DriverRef names.
+    /// </summary>
+    public class AccidentViolation
+    {
+        [XmlAttribute("DriverRef")]
+        public string DriverRef { get; set; }
+        public string AccidentViolationCd { get; set; }
+        public string AccidentViolationDt { get; set; }
+        public string ConvictionDt { get; set; }
     }
 
     public class PersDriver
