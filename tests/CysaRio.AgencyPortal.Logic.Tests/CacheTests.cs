@@ -1,6 +1,7 @@
 using CysaRio.AgencyPortal.Logic.Helpers;
+using CysaRio.AgencyPortal.Logic.Persistence;
+using CysaRio.AgencyPortal.Logic.Providers;
 using CysaRio.AgencyPortal.Logic.Services;
-using CysaRio.Helpers.PortalLogic.Persistence;
 using Microsoft.Extensions.Caching.Memory;
 using StackExchange.Redis;
 using Xunit;
@@ -74,32 +75,23 @@ public class CacheTests
         Assert.Contains(longKey, keys);
     }
 
-    /// <summary>
-    /// Test-only persistence: every persistence class of the library reads through the SQL database
-    /// before it caches, so this one caches directly through the same AbstractPersistence calls.
-    /// </summary>
-    private class RegionPersistence(ICacheProvider cache, string region) : AbstractPersistence(cache)
-    {
-        protected override string CacheRegion => region;
-        public void Put(string key, string value) => ToCache(key, value, 5);
-        public string Get(string key) => FromCache<string>(key);
-        public void Clear() => RemoveAll();
-    }
-
     [Fact]
     public void PersistenceRemoveAllDropsOnlyItsOwnRegion()
     {
-        string myRegion = NewKey(), otherRegion = NewKey();
+        string requestId = TestSettings.Unique("wf"), otherKey = NewKey();
         var provider = NewProvider();
-        var mine = new RegionPersistence(provider, myRegion);
-        var other = new RegionPersistence(provider, otherRegion);
-        mine.Put("k", "mine");
-        other.Put("k", "other");
-        Assert.Equal("mine", new RegionPersistence(NewProvider(), myRegion).Get("k"));
+        var persistence = new QuoteWorkflowPersistence(provider, new QuoteWorkflowProvider(TestSettings.SqlConnection));
+        persistence.TryBeginStep(requestId, "Rate");
+        persistence.MarkStepCompleted(requestId, "Rate");
+        provider.ToCache(otherKey, "other", 5);
+        Assert.Equal(["Rate"], persistence.GetCompletedSteps(requestId));
+        string key = $"QuoteWorkflowPersistence:GetCompletedSteps({requestId})";
+        Assert.Equal(["Rate"], NewProvider().FromCache<List<string>>(key));
 
-        mine.Clear();
-        Assert.Null(mine.Get("k"));
-        Assert.False(redis.Value.GetDatabase().KeyExists(myRegion + ":k"));
-        Assert.Equal("other", new RegionPersistence(NewProvider(), otherRegion).Get("k"));
+        persistence.TryBeginStep(requestId, "Bind");
+        Assert.False(redis.Value.GetDatabase().KeyExists(key));
+        Assert.Equal("other", NewProvider().FromCache<string>(otherKey));
+        persistence.MarkStepCompleted(requestId, "Bind");
+        Assert.Equal(["Rate", "Bind"], persistence.GetCompletedSteps(requestId));
     }
 }
