@@ -214,7 +214,7 @@ public static class AuditServiceExtensions
     /// <summary>
     /// Checks if a property should be skipped from auditing
     /// </summary>
-    private static bool ShouldSkipProperty(string propertyName)
+    internal static bool ShouldSkipProperty(string propertyName)
     {
         // Secrets and bookkeeping fields such as keys, timestamps and concurrency tokens are never
         // written to the audit trail.
@@ -229,7 +229,7 @@ public static class AuditServiceExtensions
     /// <summary>
     /// Converts a value to its string representation for auditing
     /// </summary>
-    private static string? ConvertToString(object value)
+    internal static string? ConvertToString(object value)
     {
         if (value == null)
             return null;

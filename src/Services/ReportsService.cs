@@ -69,7 +69,6 @@ public class ReportsService
         }
         catch (Exception ex)
         {
-            // The log text names entity types; GetDistinctUsers below logs the same text.
             this.logger.LogError(ex, $"Error retrieving Audit Log Entity Types: {ex.Message}");
             response.AddError(ex.Message);
         }
@@ -88,7 +87,7 @@ public class ReportsService
         }
         catch (Exception ex)
         {
-            this.logger.LogError(ex, $"Error retrieving Audit Log Entity Types: {ex.Message}");
+            this.logger.LogError(ex, $"Error retrieving Audit Log Users: {ex.Message}");
             response.AddError(ex.Message);
         }
         return response;
