@@ -7,8 +7,8 @@ using System.Security.Cryptography;
 namespace CysaRio.AgencyPortal.Logic.Processors
 {
     /// <summary>
-    /// Builds a franchise together with its default office and two agent logins, all derived from
-    /// the parent agency's contact details and code.
+    /// Builds a franchise together with its default office and two agent logins, coded with the
+    /// franchise's code and derived from the parent agency's contact details.
     /// </summary>
     public class AddFranchiseProcessor
     {
@@ -90,7 +90,8 @@ namespace CysaRio.AgencyPortal.Logic.Processors
         }
 
         /// <summary>
-        /// The default office copies the agency's code, name, contacts, addresses and status.
+        /// The default office takes the franchise's code and the agency's name, contacts, addresses
+        /// and status.
         /// </summary>
         public InsuranceOffice BuildDefaultOffice()
         {
@@ -102,14 +103,14 @@ namespace CysaRio.AgencyPortal.Logic.Processors
                 IsDefault = true,
                 MailingAddress = Agency.MailingAddress,
                 PhysicalAddress = Agency.PhysicalAddress,
-                OfficeCode = Agency.AgencyCode,
+                OfficeCode = Franchise.FranchiseCode,
                 OfficeName = Agency.AgencyName,
                 Status = Agency.Status
             };
         }
 
         /// <summary>
-        /// The default agent logs in with the agency code as login name and producer code.
+        /// The default agent logs in with the franchise code as login name and producer code.
         /// </summary>
         public InsuranceAgent BuildDefaultAgent()
         {
@@ -119,8 +120,8 @@ namespace CysaRio.AgencyPortal.Logic.Processors
                 Email = Agency.ContactEmail,
                 IsDefault = true,
                 PhoneNumber = Agency.ContactPhone,
-                ProducerCode = Agency.AgencyCode,
-                LoginName = Agency.AgencyCode,
+                ProducerCode = Franchise.FranchiseCode,
+                LoginName = Franchise.FranchiseCode,
                 Password = GeneratePassword()
             };
         }
@@ -137,8 +138,8 @@ namespace CysaRio.AgencyPortal.Logic.Processors
                 + RandomNumberGenerator.GetString("!@#$%*", 2);
         }
         /// <summary>
-        /// The admin login is the agency code plus "A", so agency code X12 yields logins X12 and
-        /// X12A.
+        /// The admin login is the franchise code plus "A", so franchise code X12 yields logins X12
+        /// and X12A.
         /// </summary>
         public InsuranceAgent BuildAdminAgent()
         {
@@ -148,8 +149,8 @@ namespace CysaRio.AgencyPortal.Logic.Processors
                 Email = Agency.ContactEmail,
                 IsDefault = false,
                 PhoneNumber = Agency.ContactPhone,
-                ProducerCode = Agency.AgencyCode,
-                LoginName = Agency.AgencyCode + "A",
+                ProducerCode = Franchise.FranchiseCode,
+                LoginName = Franchise.FranchiseCode + "A",
                 Password = GeneratePassword()
             };
         }
