@@ -10,7 +10,7 @@ namespace CysaRio.AgencyPortal.Logic.Persistence
 {
     /// <summary>
     /// Data access for agency notifications, with reads cached in the "AgencyNotifications" region;
-    /// single items are keyed by bare id and per-office agent lists by "officeCode_{code}_list".
+    /// single items are keyed by bare id and agent lists by "officeCode_{code}_{agentId}_list".
     /// </summary>
     public class AgencyNotificationPersistence : AbstractPersistence, IAgencyNotificationPersistence
     {
@@ -177,22 +177,21 @@ namespace CysaRio.AgencyPortal.Logic.Persistence
         }
 
         /// <summary>
-        /// Clears both the single item and the office's list, since the list holds read status.
+        /// Clears both the single item and the agent's list, since the list holds read status.
         /// </summary>
         public void MarkNotificationAsRead(int notificationId, string officeCode, int agentId)
         {
             string cacheKey = $"{notificationId}";
             RemoveItem(cacheKey);
-            string cacheKey1 = "officeCode_" + officeCode + "_list";
+            string cacheKey1 = "officeCode_" + officeCode + "_" + agentId + "_list";
             RemoveItem(cacheKey1);
             _notificationProvider.MarkNotificationAsRead(notificationId, officeCode, agentId);
         }
 
         public List<AgencyNotification> LoadAgencyNotificationsForAgent(int agentId, string officeCode)
         {
-            // The key holds only the office code, not agentId, so every agent in an office gets
-            // whichever agent's read status was cached first.
-            string cacheKey = "officeCode_" + officeCode + "_list";
+            // The key holds the agent too, since the list carries that agent's read status.
+            string cacheKey = "officeCode_" + officeCode + "_" + agentId + "_list";
             List<AgencyNotification> output = FromCache<List<AgencyNotification>>(cacheKey);
 
             if (output != null) return output;
