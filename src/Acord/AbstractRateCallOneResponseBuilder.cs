@@ -66,7 +66,7 @@ namespace CysaRio.AgencyPortal.Logic.Acord
 				// A view model with no matching list item still produces an option, but its
 				// DownPaymentPct and NumPayments are left null. If several list items share an id,
 				// the first one wins.
-				var listItem = planList.FirstOrDefault(p => p.PaymentPlanListId == viewModel.ProgramPaymentPlanListId);
+				var listItem = planList.FirstOrDefault(p => p.ProgramPaymentPlanListId == viewModel.ProgramPaymentPlanListId);
 
 				var option = response.InsuranceSvcRs.PersAutoPolicyQuoteInqRs.PersPolicy.PaymentOption.FluentAdd(new PaymentOption());
 				PopulatePaymentOptionFields(option, viewModel, listItem);

@@ -46,8 +46,8 @@ namespace CysaRio.AgencyPortal.Logic.Processors.Bridging
         }
 
         /// <summary>
-        /// The coverage whose catalog code is the node's CoverageCd, with the catalog limit that
-        /// has the node's per person, per accident and deductible figures (0 when none matches);
+        /// The coverage whose catalog code is the node's CoverageCd, with the catalog limit of that
+        /// coverage that has the node's per person, per accident and deductible figures (0 when none matches);
         /// null for a code the catalog lacks.
         /// </summary>
         protected override Coverage BuildCoverage(CysaRio.Acord.Coverage coverageNode)
@@ -66,7 +66,7 @@ namespace CysaRio.AgencyPortal.Logic.Processors.Bridging
             {
                 CoverageCodeId = coverageCode.CoverageCodeId,
                 CoverageLimitId = catalogService.GetCoverageLimits(Quote.ProgramId, Quote.ProgramVersionId)
-                    .FirstOrDefault(X => X.PerPerson == perPerson && X.PerAccident == perAccident && X.Deductible == deductible)?.CoverageLimitId ?? 0
+                    .FirstOrDefault(X => X.CoverageCodeId == coverageCode.CoverageCodeId && X.PerPerson == perPerson && X.PerAccident == perAccident && X.Deductible == deductible)?.CoverageLimitId ?? 0
             };
         }
 

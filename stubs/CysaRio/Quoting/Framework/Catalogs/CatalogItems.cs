@@ -66,6 +66,7 @@ namespace CysaRio.Quoting.Framework.Catalogs
     public class CoverageLimit
     {
         public int CoverageLimitId { get; set; }
+        public int CoverageCodeId { get; set; }
         public int PerPerson { get; set; }
         public int PerAccident { get; set; }
         public int Deductible { get; set; }
