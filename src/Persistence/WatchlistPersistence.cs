@@ -97,9 +97,8 @@ namespace CysaRio.AgencyPortal.Logic.Persistence
                 throw new ArgumentOutOfRangeException(nameof(watchlistId));
 
             provider.DeleteWatchlist(watchlistId);
-            // Only the full list is cleared here, so a cached per-id entry for the deleted id can
-            // still be returned by GetWatchlistById until it expires.
-            ClearAllWatchlistCache();
+            // The per-id entry goes too, so GetWatchlistById no longer finds the deleted entry.
+            ClearWatchlistCache(watchlistId);
         }
 
         public Watchlist GetWatchlistById(int watchlistId)

@@ -162,8 +162,8 @@ namespace CysaRio.AgencyPortal.Logic.Services
                 if (rule == null)
                     throw new Exception($"Unable to retrieve Driver Firewall Rule {request.RequestData}");
 
-                // A delete only sets a flag. The row stays stored and is still returned by
-                // SelectAllRules.
+                // A delete only sets a flag. The row stays stored, and SelectAllRules no longer
+                // returns it.
                 rule.IsDeleted = true;
                 driverFirewallPersistence.UpdateFirewallRule(rule);
             }
@@ -212,14 +212,14 @@ namespace CysaRio.AgencyPortal.Logic.Services
                     hasCollision = vehicle.Coverages.Where(X => !X.IsDeleted).Where(X => X.CoverageCodeId == 1007).Where(X=>X.CoverageLimitId > 0).Any();
                 }
 
-                var rules = driverFirewallPersistence.SelectAllRules();
+                // A copy: the list from persistence may be the cached one shared by every program.
+                var rules = driverFirewallPersistence.SelectAllRules()?.ToList();
 
                 if (rules.IsNullOrEmpty())
                 {
                     return response;
                 }
 
-                // This filters the list returned by persistence in place.
                 rules.RemoveAll(r => !r.IsEnabled);
                 rules.RemoveAll(r => r.ProgramId != programId);
 

@@ -274,7 +274,8 @@ public class VehicleFirewallService
             var hasLiability = vehicle.Coverages.Where(X => !X.IsDeleted).Where(X => X.CoverageCodeId == 1001).Where(X => X.CoverageLimitId > 0).Any();
             var hasPhysicalDamage = vehicle.Coverages.Where(X => !X.IsDeleted).Where(X => X.CoverageCodeId == 1007).Where(X => X.CoverageLimitId > 0).Any();
 
-            var rules = persistence.LoadFirewallRules(programId, vehicle.Make ?? string.Empty);
+            // A copy, so the cached list keeps its disabled rules.
+            var rules = persistence.LoadFirewallRules(programId, vehicle.Make ?? string.Empty)?.ToList();
             if (rules.IsNullOrEmpty())
             {
                 return response; //Nothing to evaluate.
