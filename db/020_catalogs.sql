@@ -34,9 +34,8 @@ CREATE TABLE IF NOT EXISTS Catalogs.CoverageCodes (CoverageCodeId integer PRIMAR
 INSERT INTO Catalogs.LicenseStatuses VALUES
     (1, 1, 1, 'valid', 'Valid'), (2, 1, 1, 'foreign', 'Foreign'), (3, 1, 1, 'suspended', 'Suspended'), (4, 1, 1, 'idCard', 'ID card')
     ON CONFLICT DO NOTHING;
--- 'ga' is the garaging code most of src/ looks up; Rules/Validation/Quotes/GaragingState.cs looks up 'garaging'.
 INSERT INTO Catalogs.LocationTypes VALUES
-    (1, 1, 1, 'ga', 'Garaging address'), (2, 1, 1, 'ma', 'Mailing address'), (3, 1, 1, 'garaging', 'Garaging')
+    (1, 1, 1, 'ga', 'Garaging address'), (2, 1, 1, 'ma', 'Mailing address')
     ON CONFLICT DO NOTHING;
 INSERT INTO Catalogs.RelationshipTypes VALUES
     (1, 1, 1, 'applicant', 'Applicant'), (2, 1, 1, 'spouse', 'Spouse'), (3, 1, 1, 'child', 'Child'),

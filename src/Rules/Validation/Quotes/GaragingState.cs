@@ -40,9 +40,9 @@ public class GaragingState(IValidator<Quote> parent) : PortalValidationRule<Quot
         // Find the garaging location type ID using catalog service
         var garagingLocationTypeId = ((AbstractPortalValidator<Quote>)Validator).catalogService
             .GetLocationTypes(subject.ProgramId, subject.ProgramVersionId)
-            .FirstOrDefault(lt => lt.Code.Equals("garaging", StringComparison.CurrentCultureIgnoreCase))?.LocationTypeId ?? -1;
+            .FirstOrDefault(lt => lt.Code.Equals("ga", StringComparison.CurrentCultureIgnoreCase))?.LocationTypeId ?? -1;
 
-        // -1 means the program version's catalog has no location type coded "garaging". The code
+        // -1 means the program version's catalog has no location type coded "ga". The code
         // match ignores case. Without that type there is nothing to compare, so the rule passes.
         if (garagingLocationTypeId == -1)
         {

@@ -40,14 +40,14 @@ public class MatureDriverDiscount(IValidator<Quote> parent) : PortalValidationRu
                 var minimumDateOfBirth = effectiveDate.AddYears(-55);
                 if (driver.DateOfBirth > minimumDateOfBirth)
                 {
-                    Fail($"Driver {driver.DriverNumber} must be at least 55 years old on the effective date to qualify for the mature driver discount.");
+                    Fail($"Driver {driver.DriverNumber} must be at least 55 years old on the effective date to qualify for the mature driver discount.", QuoteScope.Driver, driver.Uuid ?? string.Empty, RuleName);
                 }
 
             }
             else
             {
                 // If DOB is missing, validation fails
-                Fail($"Driver {driver.DriverNumber} is marked as mature but does not have a date of birth to verify age requirement.");
+                Fail($"Driver {driver.DriverNumber} is marked as mature but does not have a date of birth to verify age requirement.", QuoteScope.Driver, driver.Uuid ?? string.Empty, RuleName);
             }
 
             // Check certificate date exists and within specified range
@@ -58,18 +58,18 @@ public class MatureDriverDiscount(IValidator<Quote> parent) : PortalValidationRu
                 var threeYearsAgo = effectiveDate.AddYears(-3);
                 if (driver.CertificateDate < threeYearsAgo)
                 {
-                    Fail($"Driver {driver.DriverNumber} has a mature driver certificate date that is more than 3 years old.");
+                    Fail($"Driver {driver.DriverNumber} has a mature driver certificate date that is more than 3 years old.", QuoteScope.Driver, driver.Uuid ?? string.Empty, RuleName);
                 }
 
                 if (driver.CertificateDate > effectiveDate)
                 {
-                    Fail($"Driver {driver.DriverNumber} has a mature driver certificate date that is after the effective date of the quote.");
+                    Fail($"Driver {driver.DriverNumber} has a mature driver certificate date that is after the effective date of the quote.", QuoteScope.Driver, driver.Uuid ?? string.Empty, RuleName);
                 }
             }
             else
             {
                 // If certificate date is missing, validation fails
-                Fail($"Driver {driver.DriverNumber} is marked as mature but does not have a certificate date.");
+                Fail($"Driver {driver.DriverNumber} is marked as mature but does not have a certificate date.", QuoteScope.Driver, driver.Uuid ?? string.Empty, RuleName);
             }
         }
 

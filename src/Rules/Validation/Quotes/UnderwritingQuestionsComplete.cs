@@ -74,8 +74,10 @@ namespace CysaRio.AgencyPortal.Logic.Rules.Validation.Quotes
                 // Check if comments are required when answer is provided
                 if (question.RequiresComment && string.IsNullOrWhiteSpace(answeredQuestion.Comments))
                 {
-                    // This failure passes only the message, with no scope, id or rule name.
-                    Fail($"Question {question.QuestionNumber} requires comments or explanation accompany your answer. Please provide.");
+                    Fail($"Question {question.QuestionNumber} requires comments or explanation accompany your answer. Please provide.",
+                        QuoteScope.Quote,
+                        answeredQuestion.Uuid ?? string.Empty,
+                        RuleName);
                 }
             }
 
