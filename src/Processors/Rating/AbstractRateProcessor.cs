@@ -107,6 +107,8 @@ namespace CysaRio.AgencyPortal.Logic.Processors.Rating
             // Version is chosen by the quote's effective date, so the same program can rate under
             // different versions for different dates.
             Quote.ProgramVersionId = ProgramVersionSelector.GetProgramVersionId(ProgramId, originalQuote.EffectiveDate.DateTime, CatalogServices);
+            ProgramVersionId = Quote.ProgramVersionId;
+            Term = Quote.Term;
 
             // Set is success to false
             IsRateSuccessful = false;

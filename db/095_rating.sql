@@ -1,0 +1,5 @@
+-- Rating (Processors/Rating): the rules program 1 runs before rating (trigger 5, Rating). They read
+-- what the rate processor writes to driver metadata: Driver Firewall Rule (5), Watchlist Validation (43).
+INSERT INTO Portal.ProgramTriggerRules (ProgramId, TriggerId, RuleId, IsEnabled, ExecutionOrder)
+    VALUES (1, 5, 5, true, 1), (1, 5, 43, true, 2)
+    ON CONFLICT DO NOTHING;
