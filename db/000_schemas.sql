@@ -4,7 +4,9 @@
 -- Names are unquoted, so PostgreSQL folds them to lower case: identifiers are case-insensitive,
 -- as in SQL Server. Column types follow what the C# reads (DataRow.Field<T> is strict):
 -- int -> integer, long -> bigint, bool -> boolean, decimal -> numeric, DateTimeOffset -> timestamptz,
--- DateTime -> timestamp or date, string -> text, byte[] -> bytea, Guid -> uuid.
+-- DateTime -> timestamp or date, string -> text, byte[] -> bytea, Guid -> uuid. A text column that the
+-- library's inline SQL compares, searches or keys on is citext: it compares ignoring case, as under
+-- SQL Server's default collation (the stand-in sends text parameters as citext).
 -- count(*) and sum(integer) are bigint here: cast them to integer when C# reads an int.
 --
 -- STORED PROCEDURE CONVENTION (how stubs/SqlServer runs a call to [Schema].[Name]):
@@ -36,6 +38,7 @@
 --  T-SQL text sent by the library (not procedures) is translated by the stand-in; the helpers it
 --  needs live in schema tsql, which the stand-in creates itself.
 
+CREATE EXTENSION IF NOT EXISTS citext;
 CREATE SCHEMA IF NOT EXISTS Portal;
 CREATE SCHEMA IF NOT EXISTS Catalogs;
 CREATE SCHEMA IF NOT EXISTS Dashboard;

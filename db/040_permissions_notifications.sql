@@ -91,7 +91,7 @@ CREATE TABLE IF NOT EXISTS Portal.AgencyNotifications (
 -- One row per notification, office code and agent that read it.
 CREATE TABLE IF NOT EXISTS Portal.AgencyNotificationReads (
     NotificationId integer NOT NULL REFERENCES Portal.AgencyNotifications,
-    OfficeCode     text NOT NULL,
+    OfficeCode     citext NOT NULL,
     AgentId        integer NOT NULL,
     ReadDate       timestamptz NOT NULL DEFAULT now(),
     PRIMARY KEY (NotificationId, OfficeCode, AgentId)

@@ -34,7 +34,7 @@ namespace CysaRio.AgencyPortal.SqlServerStandIn
         TdsConnection tds;
         NpgsqlConnection pg;
         NpgsqlTransaction tx;          // the client's transaction (TDS transaction manager requests)
-        NpgsqlTransaction implicitTx;  // a procedure call that returns cursors runs in one of its own
+        NpgsqlTransaction implicitTx;  // a procedure call that returns cursors, or a batch that locks tables, runs in one of its own
         long txId;
         volatile NpgsqlCommand running;          // the statement an attention cancels
         Dictionary<string, string> names = [];   // original spellings, to restore result column case
@@ -281,7 +281,25 @@ namespace CysaRio.AgencyPortal.SqlServerStandIn
                 var toks = TSql.Tokenize(sql);
                 names = new Dictionary<string, string>(StringComparer.Ordinal);
                 TSql.CollectNames(toks, names);
-                foreach (var stmt in TSql.Parse(toks)) Execute(stmt, vars, w, done);
+                // Tables hinted UPDLOCK or HOLDLOCK stay locked until the batch ends (or the client's
+                // transaction does), so that two batches cannot both pass the same NOT EXISTS.
+                var locked = TSql.LockedTables(toks);
+                bool own = locked.Count > 0 && tx == null;
+                if (own) implicitTx = pg.BeginTransaction();
+                try
+                {
+                    foreach (var table in locked)
+                    {
+                        using var lockCmd = Command(new PgStatement { Sql = $"LOCK TABLE {table} IN SHARE ROW EXCLUSIVE MODE" }, vars);
+                        Guarded(() => lockCmd.ExecuteNonQuery());
+                    }
+                    foreach (var stmt in TSql.Parse(toks)) Execute(stmt, vars, w, done);
+                    if (own) implicitTx.Commit();
+                }
+                finally
+                {
+                    if (own) { implicitTx.Dispose(); implicitTx = null; }
+                }
                 return true;
             }
             catch (Exception e) when (e is not (IOException or SocketException)) { return Fail(w, e, done); }
@@ -409,7 +427,7 @@ namespace CysaRio.AgencyPortal.SqlServerStandIn
         {
             string type = pgType.Split('(')[0] switch
             {
-                "varchar" or "char" => "text",
+                "text" or "varchar" or "char" => "citext",   // compares ignoring case, as SQL Server's default collation does
                 "timestamptz" => "timestamp with time zone",
                 "timestamp" => "timestamp without time zone",
                 "time" => "time without time zone",

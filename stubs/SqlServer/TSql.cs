@@ -289,6 +289,32 @@ namespace CysaRio.AgencyPortal.SqlServerStandIn
         static readonly HashSet<string> Hints = ["NOLOCK", "UPDLOCK", "HOLDLOCK", "ROWLOCK", "READPAST", "TABLOCK", "TABLOCKX",
             "PAGLOCK", "XLOCK", "READCOMMITTED", "READUNCOMMITTED", "SERIALIZABLE", "REPEATABLEREAD", "NOWAIT", "INDEX", "FORCESEEK"];
 
+        static readonly HashSet<string> BeforeTable = ["FROM", "JOIN", "INTO", "UPDATE", "USING", "MERGE", "APPLY"];
+
+        /// <summary>
+        /// The tables (as PostgreSQL names) that a batch hints WITH (UPDLOCK) or WITH (HOLDLOCK), so
+        /// that the batch can lock them until it ends, as SQL Server holds those locks.
+        /// </summary>
+        public static List<string> LockedTables(List<Tok> t)
+        {
+            var tables = new List<string>();
+            for (int p = 2; p + 1 < t.Count; p++)
+            {
+                if (t[p].Kind != K.Open || t[p + 1].Kind != K.Word || !Hints.Contains(t[p + 1].Upper)) continue;
+                int close = Match(t, p);
+                if (!t.GetRange(p + 1, close - p - 1).Any(x => x.IsAny("UPDLOCK", "HOLDLOCK"))) continue;
+                int j = t[p - 1].Is("WITH") ? p - 2 : p - 1;   // the table, or its alias
+                if (t[j - 1].Is("AS")) j -= 2;
+                else if (t[j - 1].Kind is K.Word or K.Quoted && !BeforeTable.Contains(t[j - 1].Upper)) j--;
+                var name = new List<string> { t[j].Text.ToLowerInvariant() };
+                for (; j > 1 && t[j - 1].Kind == K.Dot; j -= 2) name.Insert(0, t[j - 2].Text.ToLowerInvariant());
+                if (name.Count > 1 && name[^2] == "dbo") name[^2] = "public";
+                string table = string.Join(".", name.TakeLast(2).Select(n => "\"" + n.Replace("\"", "\"\"") + "\""));
+                if (!tables.Contains(table)) tables.Add(table);
+            }
+            return tables;
+        }
+
         /// <summary>Rewrites one T-SQL statement as one or more PostgreSQL statements.</summary>
         public static List<PgStatement> Translate(List<Tok> toks)
         {

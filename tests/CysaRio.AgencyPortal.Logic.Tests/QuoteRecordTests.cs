@@ -112,6 +112,24 @@ public class QuoteRecordTests
     }
 
     [Fact]
+    public async Task ClaimsRacingForANewStepGiveOneStartedAndTheRestProcessing()
+    {
+        for (int round = 0; round < 5; round++)
+        {
+            var step = new ServiceRequest<StepIdentifier>(new StepIdentifier(TestSettings.Unique("wf"), "Rate"));
+            using var start = new Barrier(8);
+            var responses = await Task.WhenAll(Enumerable.Range(0, 8).Select(_ => Task.Factory.StartNew(() =>
+            {
+                start.SignalAndWait();
+                return workflow.TryBeginStep(step);
+            }, TaskCreationOptions.LongRunning)));
+            Assert.All(responses, X => Assert.False(X.HasErrors, X.GetFirstError()));
+            Assert.Equal(["Processing", "Started"], responses.Select(X => X.ResponseData).Distinct().Order());
+            Assert.Single(responses, X => X.ResponseData == "Started");
+        }
+    }
+
+    [Fact]
     public void UpsertedStatusIsWhatAClaimReturnsAndAnUpsertWithoutStartKeepsTheFirst()
     {
         string requestId = TestSettings.Unique("wf");

@@ -59,6 +59,21 @@ public class WatchlistTests
     }
 
     [Fact]
+    public void NamesAndLicenceThatDifferOnlyInCaseMatch()
+    {
+        var service = NewService(new NullCacheProvider());
+        var entry = NewEntry(service);
+        var matches = service.FindDriverMatches(new ServiceRequest<DriverMatchRequest>(new DriverMatchRequest
+        {
+            FirstName = entry.FirstName.ToLowerInvariant(), LastName = entry.LastName.ToLowerInvariant(),
+            DriverLicenseNumber = entry.DriverLicenseNumber.ToLowerInvariant(),
+        }));
+        Assert.False(matches.HasErrors, matches.GetFirstError());
+        Assert.Equal(["DriverLicenseNumber", "FullName"], matches.ResponseData.Select(X => X.FieldName));
+        Assert.All(matches.ResponseData, X => Assert.Equal(entry.WatchlistId, X.WatchlistId));
+    }
+
+    [Fact]
     public void ADeletedEntryIsGoneByIdFromACachedService()
     {
         var cache = new RedisCacheProvider(ConnectionMultiplexer.Connect(Environment.GetEnvironmentVariable("PORTAL_REDIS") ?? "127.0.0.1:6379"), new MemoryCache(new MemoryCacheOptions()));
