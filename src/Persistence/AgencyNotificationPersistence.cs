@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Text.Json;
 using CysaRio.AgencyPortal.Logic.Entities;
 using CysaRio.AgencyPortal.Logic.Providers;
 using CysaRio.Helpers.Data;
@@ -62,9 +63,8 @@ namespace CysaRio.AgencyPortal.Logic.Persistence
 
         public PageSet<AgencyNotification> LoadAgencyNotifications(NotificationFilter filter)
         {
-            // The key depends on the filter's hash, so equal filters share an entry only if the
-            // filter type overrides GetHashCode; with reference hashing each call misses.
-            string cacheKey = $"LoadAgencyNotifications({filter.GetHashCode()})";
+            // The key holds the filter's values, so equal filters share an entry in every process.
+            string cacheKey = $"LoadAgencyNotifications({JsonSerializer.Serialize(filter)})";
             PageSet<AgencyNotification> output = FromCache<PageSet<AgencyNotification>>(cacheKey);
             if (output != null) return output;
 

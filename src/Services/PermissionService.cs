@@ -115,7 +115,6 @@ public class PermissionService : IPermissionService
         
         try
         {
-            // Return sample data organized by category
             var allPermissions = GetSamplePermissions();
             // A null or empty category means no filter; any other value must equal a Category
             // exactly, case included, or the result is an empty list.
@@ -173,52 +172,12 @@ public class PermissionService : IPermissionService
     #region Private Methods
 
     /// <summary>
-    /// Gets sample permissions for demonstration.
+    /// Gets the stored permissions.
     /// </summary>
-    /// <returns>List of sample permissions.</returns>
+    /// <returns>List of permissions.</returns>
     private List<Permission> GetSamplePermissions()
     {
-        return new List<Permission>
-        {
-            // User Management
-            new Permission { PermissionId = 1, Code = "View Users", Description = "View user list and details", Category = "User Management" },
-            new Permission { PermissionId = 2, Code = "Create Users", Description = "Create new user accounts", Category = "User Management" },
-            new Permission { PermissionId = 3, Code = "Edit Users", Description = "Modify existing user accounts", Category = "User Management" },
-            new Permission { PermissionId = 4, Code = "Delete Users", Description = "Delete user accounts", Category = "User Management" },
-            new Permission { PermissionId = 5, Code = "Reset Passwords", Description = "Reset user passwords", Category = "User Management" },
-
-            // Quote Management
-            new Permission { PermissionId = 6, Code = "View Quotes", Description = "View quote list and details", Category = "Quote Management" },
-            new Permission { PermissionId = 7, Code = "Create Quotes", Description = "Create new quotes", Category = "Quote Management" },
-            new Permission { PermissionId = 8, Code = "Edit Quotes", Description = "Modify existing quotes", Category = "Quote Management" },
-            new Permission { PermissionId = 9, Code = "Delete Quotes", Description = "Delete quotes", Category = "Quote Management" },
-            new Permission { PermissionId = 10, Code = "Approve Quotes", Description = "Approve quotes for processing", Category = "Quote Management" },
-
-            // Policy Management
-            new Permission { PermissionId = 11, Code = "View Policies", Description = "View policy list and details", Category = "Policy Management" },
-            new Permission { PermissionId = 12, Code = "Create Policies", Description = "Create new policies", Category = "Policy Management" },
-            new Permission { PermissionId = 13, Code = "Edit Policies", Description = "Modify existing policies", Category = "Policy Management" },
-            new Permission { PermissionId = 14, Code = "Cancel Policies", Description = "Cancel active policies", Category = "Policy Management" },
-            new Permission { PermissionId = 15, Code = "Renew Policies", Description = "Renew expiring policies", Category = "Policy Management" },
-
-            // Reporting
-            new Permission { PermissionId = 16, Code = "View Reports", Description = "Access reporting dashboard", Category = "Reporting" },
-            new Permission { PermissionId = 17, Code = "Generate Reports", Description = "Generate custom reports", Category = "Reporting" },
-            new Permission { PermissionId = 18, Code = "Export Reports", Description = "Export reports to various formats", Category = "Reporting" },
-            new Permission { PermissionId = 19, Code = "Schedule Reports", Description = "Schedule automated report generation", Category = "Reporting" },
-
-            // System Administration
-            new Permission { PermissionId = 20, Code = "Manage Permissions", Description = "Manage user roles and permissions", Category = "System Administration" },
-            new Permission { PermissionId = 21, Code = "System Configuration", Description = "Configure system settings", Category = "System Administration" },
-            new Permission { PermissionId = 22, Code = "View Audit Logs", Description = "View system audit logs", Category = "System Administration" },
-            new Permission { PermissionId = 23, Code = "Backup System", Description = "Perform system backups", Category = "System Administration" },
-
-            // Customer Service
-            new Permission { PermissionId = 24, Code = "View Customer Info", Description = "View customer information", Category = "Customer Service" },
-            new Permission { PermissionId = 25, Code = "Process Payments", Description = "Process customer payments", Category = "Customer Service" },
-            new Permission { PermissionId = 26, Code = "Handle Claims", Description = "Process insurance claims", Category = "Customer Service" },
-            new Permission { PermissionId = 27, Code = "Send Communications", Description = "Send emails and notifications to customers", Category = "Customer Service" }
-        };
+        return persistence.GetAllPermissions();
     }
 
     /// <summary>

@@ -90,7 +90,7 @@ public class AcordTests
         Assert.Equal(new[] { (1001, 1), (1007, 5) }, quote.Vehicles[0].Coverages.Select(X => (X.CoverageCodeId, X.CoverageLimitId)));
         Assert.Equal(2, quote.Vehicles[1].Coverages.Single().CoverageLimitId);
         var lienholder = quote.AdditionalInterests.Single();
-        Assert.Equal((1, 1), (lienholder.VehicleNumber, lienholder.InterestTypeId));
+        Assert.Equal((1, 1, "First Bank"), (lienholder.VehicleNumber, lienholder.InterestTypeId, lienholder.Name));
 
         var garaging = quote.Locations.Single(X => X.LocationNumber == quote.GaragingAddress);
         var mailing = quote.Locations.Single(X => X.LocationNumber == quote.MailingAddress);

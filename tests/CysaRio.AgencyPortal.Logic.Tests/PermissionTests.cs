@@ -41,11 +41,14 @@ public class PermissionTests
     }
 
     [Fact]
-    public void PermissionsAreGroupedByCategoryAndFilteredByOne()
+    public void PermissionsAreGroupedByTheirCatalogCategoryAndFilteredByOne()
     {
+        var catalog = service.GetAllPermissions().ResponseData;
+        static string Codes(IEnumerable<string> codes) => string.Join(",", codes);
         var all = service.GetPermissionsByCategory(new(new GetPermissionsByCategoryRequest())).ResponseData;
-        Assert.Equal(6, all.Count);
-        var reporting = service.GetPermissionsByCategory(new(new GetPermissionsByCategoryRequest { Category = "Reporting" })).ResponseData;
-        Assert.Equal(["View Reports", "Generate Reports", "Export Reports", "Schedule Reports"], reporting.Single().Permissions.Select(p => p.Name));
+        Assert.Equal(catalog.GroupBy(p => p.Category).Select(g => (g.Key, Codes(g.Select(p => p.Code)))), all.Select(c => (c.Category, Codes(c.Permissions.Select(p => p.Name)))));
+        var administration = service.GetPermissionsByCategory(new(new GetPermissionsByCategoryRequest { Category = "Administration" })).ResponseData.Single();
+        Assert.Equal(catalog.Where(p => p.Category == "Administration").Select(p => p.Code), administration.Permissions.Select(p => p.Name));
+        Assert.NotEmpty(administration.Permissions);
     }
 }

@@ -30,14 +30,15 @@ public class RatingTests
     private readonly AgencySiteSettingsPersistence settings = new(new NullCacheProvider(), new AgencySiteSettingsProvider(sql));
     private readonly DriverFirewallService driverFirewall = new(new DriverFirewallPersistence(new NullCacheProvider(), new DriverFirewallRuleProvider(sql)), NullLogger<DriverFirewallService>.Instance);
     private readonly WatchlistService watchlist = new(NullLogger<WatchlistService>.Instance, new WatchlistPersistence(new WatchlistProvider(sql), new NullCacheProvider()));
+    private readonly VehicleFirewallService vehicleFirewall = new(NullLogger<VehicleFirewallService>.Instance,
+        new VehicleFirewallPersistence(new NullCacheProvider(), new VehicleFirewallRuleProvider(sql)), new CatalogPersistence(new NullCacheProvider(), new CatalogProvider(sql)));
 
     /// <summary>
     /// Program 1's rate processor, wired as a caller wires it.
     /// </summary>
     private IRateProcessor NewProcessor() => new RateProcessorFactory(NullLogger<AbstractRateProcessor>.Instance,
         new WatchlistProcessorFactory(watchlist), catalog, new DriverFirewallFactory(driverFirewall, catalog),
-        new VehicleFirewallFactory(new VehicleFirewallService(NullLogger<VehicleFirewallService>.Instance,
-            new VehicleFirewallPersistence(new NullCacheProvider(), new VehicleFirewallRuleProvider(sql)), new CatalogPersistence(new NullCacheProvider(), new CatalogProvider(sql))), catalog),
+        new VehicleFirewallFactory(vehicleFirewall, catalog),
         new AgencySiteSettingsService(NullLogger<AgencySiteSettingsService>.Instance, settings), new QuoteTransformationFactory(catalog),
         new ValidationFactory(catalog, new ValidationRulesService(new ValidationRulePersistence(new NullCacheProvider(), new ValidationRuleProvider(sql)), NullLogger<ValidationRulesService>.Instance)),
         null).CreateRateProcessor(1);
@@ -95,6 +96,19 @@ public class RatingTests
         Assert.Equal([("fail", ""), ("pass", "Block")], processor.Quote.Drivers.Select(X =>
             (X.Metadata.Get<string>("Passes Driver Firewall Evaluation"), X.Metadata.Get<string>("WatchlistMatchResult"))));
         Assert.Equal([("Driver Firewall Rule", young.Uuid), ("Watchlist Validation", watched.Uuid)], processor.Quote.Validations.Select(X => (X.RuleName, X.ScopeIdentifier)));
+    }
+
+    [Fact]
+    public void AVehicleTheVehicleFirewallRefusesStopsTheRate()
+    {
+        var quote = NewQuote(QuoteType.Bridged, "Kern", NewDriver(40));
+        Assert.False(vehicleFirewall.SaveFirewallRule(new ServiceRequest<VehicleFirewallRule>(new VehicleFirewallRule
+            { ProgramId = 1, Manufacturer = quote.Vehicles[0].Make, RuleName = "Every model", IsEnabled = true, Priority = 1, AllVehicles = true })).HasErrors);
+        var processor = NewProcessor();
+
+        Assert.Equal(RateProcessorResults.FailedQuoteValidation, processor.RateOnly(quote));
+        Assert.Equal("fail", processor.Quote.Vehicles[0].Metadata.Get<string>("Passes Vehicle Firewall Evaluation"));
+        Assert.Equal(["Vehicle Firewall Rule"], processor.Quote.Validations.Select(X => X.RuleName));
     }
 
     [Fact]

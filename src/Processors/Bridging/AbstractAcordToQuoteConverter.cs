@@ -439,6 +439,7 @@ namespace CysaRio.AgencyPortal.Logic.Processors.Bridging
 
                 AdditionalInterest quoteInterest = Quote.AdditionalInterests.FluentAdd(new AdditionalInterest());
                 quoteInterest.Uuid = Guid.NewGuid().ToString();
+                quoteInterest.Name = interestName;
                 // The interest is linked to its vehicle by number, so the vehicle number must be
                 // set before this loop.
                 quoteInterest.VehicleNumber = vehicle.VehicleNumber;
