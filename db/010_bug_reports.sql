@@ -1,4 +1,4 @@
--- Bug reports (inventory database.md section 1): the table and the six procedures that
+-- Bug reports: the table and the six procedures that
 -- Providers/BugReportProvider.cs calls. BugStatus: 0 Pending, 1 Spam, 2 Working, 3 Resolved.
 
 CREATE TABLE IF NOT EXISTS Portal.BugReports (

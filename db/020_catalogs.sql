@@ -1,4 +1,4 @@
--- Rating catalogs (inventory maker-types.md sections 15 and 23.1): the tables behind the procedures
+-- Rating catalogs: the tables behind the procedures
 -- [Catalogs].[Get{catalog}] that the CatalogProvider stand-in calls with @ProgramId and
 -- @ProgramVersionId, the program payment plans that PaymentPlanProvider edits, and the watchlist
 -- reasons that PortalCatalogProvider reads. One program (1, the one the code names) with one version

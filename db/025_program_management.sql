@@ -1,4 +1,4 @@
--- Program management (inventory database.md section 12): program-wide eligibility settings, the
+-- Program management: program-wide eligibility settings, the
 -- county overrides and the ZIP code overrides that Providers/ProgramManagementProvider.cs reads and
 -- writes. County and ZIP allow flags are AllowanceType values (0 Inherit, 1 Yes, 2 No); their
 -- numbers mean "not set" at 0, and ExcessVehicles at -1 (Processors/Rating/AbstractProgramEvaluator.cs).

@@ -1,4 +1,4 @@
--- Agencies and access (inventory database.md sections 7 and 11): the agency hierarchy that the
+-- Agencies and access: the agency hierarchy that the
 -- maker's AgencyProvider (stubs/CysaRio) writes through the procedures below and that the inline
 -- SQL of Providers/PortalAgencyProvider.cs and AgencySiteSettingsProvider.cs reads, plus the
 -- per-agency site settings. Codes are not unique; logins are, ignoring case as SQL Server does.

@@ -1,4 +1,4 @@
--- Permissions and agency notifications (inventory database.md sections 8 and 10): the permission
+-- Permissions and agency notifications: the permission
 -- catalog (the PortalPermissions codes), the grants per role, the notifications and their reads,
 -- and the procedures that Providers/PermissionsProvider.cs and AgencyNotificationProvider.cs call.
 

@@ -1,4 +1,4 @@
--- Quote records (inventory database.md sections 4-6): rated quotes with [Portal].[InsertRatedQuote],
+-- Quote records: rated quotes with [Portal].[InsertRatedQuote],
 -- endorsement snapshots and quote workflow steps, both read and written by inline SQL in the providers
 -- (names spelled as the code spells them: EndorsementInitalState, EndorsmentJson).
 

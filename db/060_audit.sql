@@ -1,4 +1,4 @@
--- Audit trail (inventory database.md section 3): the table that Services/AuditService.cs writes
+-- Audit trail: the table that Services/AuditService.cs writes
 -- through Providers/AuditProvider.cs, and the three [Report] procedures that Providers/ReportsProvider.cs
 -- reads. One row per changed field; ChangeType is Created, Updated or Deleted.
 

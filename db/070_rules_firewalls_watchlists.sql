@@ -1,6 +1,6 @@
--- Validation rule configuration, driver and vehicle firewalls, watchlist (inventory database.md
--- sections 14-17): the tables and procedures of Providers/ValidationRuleProvider.cs,
--- DriverFirewallRuleProvider.cs, VehicleFirewallRuleProvider.cs and WatchlistProvider.cs (inline SQL).
+-- Validation rule configuration, driver and vehicle firewalls, watchlist: the tables and procedures
+-- of Providers/ValidationRuleProvider.cs, DriverFirewallRuleProvider.cs, VehicleFirewallRuleProvider.cs
+-- and WatchlistProvider.cs (inline SQL).
 
 -- Triggers are the ValidationTriggers values (Enums/ValidationTriggers.cs).
 CREATE TABLE IF NOT EXISTS Catalogs.Triggers (

@@ -1,4 +1,4 @@
--- Dashboards (inventory database.md sections 2 and 21): the thirteen [Dashboard] procedures that
+-- Dashboards: the thirteen [Dashboard] procedures that
 -- Providers/DashboardProvider.cs (one producer code) and Providers/CompanyDashboardProvider.cs (all
 -- agencies) call. Figures are computed on each call from the rows the library writes:
 --   a quote is a RequestId of Portal.RatedQuotes (its latest row gives producer code, client name,

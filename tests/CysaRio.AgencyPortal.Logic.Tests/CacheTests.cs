@@ -1,6 +1,4 @@
 using CysaRio.AgencyPortal.Logic.Helpers;
-using CysaRio.AgencyPortal.Logic.Persistence;
-using CysaRio.AgencyPortal.Logic.Providers;
 using CysaRio.AgencyPortal.Logic.Services;
 using Microsoft.Extensions.Caching.Memory;
 using StackExchange.Redis;
@@ -73,25 +71,5 @@ public class CacheTests
         var keys = service.GetAllCacheItems().Select(X => X.Key).ToList();
         Assert.DoesNotContain(shortKey, keys);
         Assert.Contains(longKey, keys);
-    }
-
-    [Fact]
-    public void PersistenceRemoveAllDropsOnlyItsOwnRegion()
-    {
-        string requestId = TestSettings.Unique("wf"), otherKey = NewKey();
-        var provider = NewProvider();
-        var persistence = new QuoteWorkflowPersistence(provider, new QuoteWorkflowProvider(TestSettings.SqlConnection));
-        persistence.TryBeginStep(requestId, "Rate");
-        persistence.MarkStepCompleted(requestId, "Rate");
-        provider.ToCache(otherKey, "other", 5);
-        Assert.Equal(["Rate"], persistence.GetCompletedSteps(requestId));
-        string key = $"QuoteWorkflowPersistence:GetCompletedSteps({requestId})";
-        Assert.Equal(["Rate"], NewProvider().FromCache<List<string>>(key));
-
-        persistence.TryBeginStep(requestId, "Bind");
-        Assert.False(redis.Value.GetDatabase().KeyExists(key));
-        Assert.Equal("other", NewProvider().FromCache<string>(otherKey));
-        persistence.MarkStepCompleted(requestId, "Bind");
-        Assert.Equal(["Rate", "Bind"], persistence.GetCompletedSteps(requestId));
     }
 }

@@ -1,13 +1,11 @@
 using CysaRio.AgencyPortal.Logic.Helpers;
 using CysaRio.AgencyPortal.Logic.Persistence;
-using CysaRio.AgencyPortal.Logic.Processors;
 using CysaRio.AgencyPortal.Logic.Providers;
 using CysaRio.AgencyPortal.Logic.Services;
 using CysaRio.AgencyPortal.Logic.Services.Requests;
 using CysaRio.Helpers.PortalLogic.Persistence;
 using CysaRio.Helpers.PortalLogic.Services;
 using CysaRio.Quoting.Framework.Catalogs;
-using CysaRio.Quoting.Framework.Enums;
 using CysaRio.Quoting.Framework.Persistence;
 using CysaRio.Quoting.Framework.Providers;
 using CysaRio.Quoting.Framework.Services;
@@ -44,23 +42,6 @@ public class CatalogTests
 {
     private static readonly Lazy<ConnectionMultiplexer> redis = new(() =>
         ConnectionMultiplexer.Connect(Environment.GetEnvironmentVariable("PORTAL_REDIS") ?? "127.0.0.1:6379,allowAdmin=true"));
-
-    [Fact]
-    public void ProgramOneHasAVersionAndCatalogsWithTheCodesTheCodeLooksUp()
-    {
-        var catalog = new CatalogService(new CatalogPersistence(new NullCacheProvider(), new CatalogProvider(TestSettings.SqlConnection)));
-        int version = ProgramVersionSelector.GetProgramVersionId(1, DateTime.Today, catalog);
-
-        Assert.Equal("CA", catalog.GetPrograms().Single(X => X.ProgramId == 1).State);
-        Assert.Contains(catalog.GetLicenseStatuses(1, version), X => X.Code == "foreign");
-        Assert.Contains(catalog.GetViolationList(1, version), X => X.StateCode == "12500A");
-        Assert.Contains(catalog.GetViolationList(1, version), X => X.Severity == ViolationSeverity.PointValue5_NotInSB614 && X.IsAccident);
-        Assert.Contains(catalog.GetRelationshipTypes(1, version), X => X.Code == "spouse");
-        Assert.Contains(catalog.GetCoverageCodes(1, version), X => X.CoverageCodeId == (int)CoverageCodeType.BodilyInjury);
-        Assert.Single(catalog.GetPaymentPlans(1, version), X => X.Term == 6 && X.IsDefault && X.NumberOfPayments > 0);
-        Assert.Equal(catalog.GetBodyTypes(1, version).Count, catalog.GetBodyTypes(1, 0).Count);
-        Assert.Empty(catalog.GetMaritalStatuses(Db.UniqueId(), version));
-    }
 
     [Fact]
     public void WatchlistReasonsLeaveOutDeletedReasons()

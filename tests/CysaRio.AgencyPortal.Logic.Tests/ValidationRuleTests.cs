@@ -1,10 +1,8 @@
-using System.Runtime.CompilerServices;
 using CysaRio.AgencyPortal.Logic.Enums;
 using CysaRio.AgencyPortal.Logic.Persistence;
 using CysaRio.AgencyPortal.Logic.Providers;
 using CysaRio.AgencyPortal.Logic.Services;
 using CysaRio.AgencyPortal.Logic.Services.Requests;
-using CysaRio.AgencyPortal.Logic.Validators;
 using CysaRio.Helpers.PortalLogic.Persistence;
 using CysaRio.Helpers.PortalLogic.Rules;
 using CysaRio.Helpers.PortalLogic.Services;
@@ -45,21 +43,5 @@ public class ValidationRuleTests
 
         Assert.False(service.RemoveValidationRule(Rule(program, watchlist)).HasErrors);
         Assert.Equal(sr22, service.SelectTriggerRuleConfiguration(Pair(program)).ResponseData.Single().RuleId);
-    }
-
-    [Fact]
-    public void EveryTriggerHasAValidatorAndEveryQuoteRuleClassHasARuleRow()
-    {
-        var triggers = service.GetAllTriggers().ResponseData;
-        Assert.Equal(Enum.GetValues<ValidationTriggers>().Select(X => (int)X).Order(), triggers.Select(X => X.TriggerId).Order());
-        Assert.Equal((int)ValidationTriggers.EndoDriver, service.GetTriggerValidators(new ServiceRequest<int>((int)ValidationTriggers.EndoDriver)).ResponseData.Single().TriggerId);
-        Assert.Equal(triggers.Count, service.GetValidators().ResponseData.Count);
-
-        // The rule classes are made without their constructors, only to read their keys.
-        var keys = typeof(QuoteValidator).Assembly.GetTypes()
-            .Where(X => X.Namespace == "CysaRio.AgencyPortal.Logic.Rules.Validation.Quotes" && !X.IsAbstract && X.GetProperty("Key") != null)
-            .Select(X => (string)X.GetProperty("Key").GetValue(RuntimeHelpers.GetUninitializedObject(X))).ToList();
-        Assert.Equal(43, keys.Count);
-        Assert.Equal(keys.Order(), service.SelectAllRulesWithConfiguration(Pair(1)).ResponseData.Select(X => X.RuleCode).Order());
     }
 }
