@@ -88,8 +88,9 @@ public class RatingTests
         Assert.False(driverFirewall.SaveRule(new ServiceRequest<DriverFirewallRule>(new DriverFirewallRule
             { ProgramId = 1, RuleName = "Young", Priority = 1, IsEnabled = true, County = county, AgeStart = 16, AgeEnd = 24, AllowPhysicalDamage = true })).HasErrors);
         Driver young = NewDriver(20), watched = NewDriver(40);
+        // A birth date no test driver has, so the entries earlier runs leave never score another driver.
         watchlist.CreateWatchlist(new ServiceRequest<Watchlist>(new Watchlist { FirstName = watched.FirstName, LastName = watched.LastName, Address = "1 Main",
-            DriverLicenseNumber = watched.LicenseInfo.LicenseNumber, DateOfBirth = watched.DateOfBirth, ReasonCodeId = 1 }));
+            DriverLicenseNumber = watched.LicenseInfo.LicenseNumber, DateOfBirth = new DateTime(1950, 1, 1), ReasonCodeId = 1 }));
         var processor = NewProcessor();
 
         Assert.Equal(RateProcessorResults.FailedQuoteValidation, processor.RateOnly(NewQuote(QuoteType.Bridged, county, young, watched)));
