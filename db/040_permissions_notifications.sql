@@ -109,16 +109,18 @@ RETURNS SETOF Portal.InsuranceAgencies LANGUAGE sql STABLE AS $$
     SELECT * FROM Portal.InsuranceAgencies a WHERE NOT a.IsDeleted ORDER BY a.AgencyCode
 $$;
 
--- One page (@Page from 1), newest first; archived ones only with @IncludeArchived; the title
--- matches as a part, ignoring case; the dates bound DateAdded. TotalCount counts every match.
-CREATE OR REPLACE FUNCTION Portal.LoadAgencyNotifications(p_IncludeArchived boolean, p_TitleSearch text,
+-- One page (@Page from 1), newest first; archived ones only with @IncludeArchived, drafts only with
+-- @IncludeDrafts; the title matches as a part, ignoring case; the dates bound DateAdded. TotalCount
+-- counts every match.
+DROP FUNCTION IF EXISTS Portal.LoadAgencyNotifications(boolean, text, timestamptz, timestamptz, integer, integer);
+CREATE OR REPLACE FUNCTION Portal.LoadAgencyNotifications(p_IncludeArchived boolean, p_IncludeDrafts boolean, p_TitleSearch text,
     p_StartDate timestamptz, p_EndDate timestamptz, p_Page integer, p_PageSize integer)
 RETURNS TABLE (NotificationId integer, Title text, Message text, ExpirationDate timestamptz, IsArchived boolean,
     IsDraft boolean, IsDeleted boolean, UserId integer, AllOffices boolean, FirstRead boolean, ProducerCodeList text,
     DateAdded timestamptz, LastModified timestamptz, TotalCount integer)
 LANGUAGE sql STABLE AS $$
     SELECT n.*, (count(*) OVER ())::integer FROM Portal.AgencyNotifications n
-    WHERE NOT n.IsDeleted AND (p_IncludeArchived OR NOT n.IsArchived)
+    WHERE NOT n.IsDeleted AND (p_IncludeArchived OR NOT n.IsArchived) AND (p_IncludeDrafts OR NOT n.IsDraft)
       AND (p_TitleSearch IS NULL OR n.Title ILIKE '%' || p_TitleSearch || '%')
       AND (p_StartDate IS NULL OR n.DateAdded >= p_StartDate) AND (p_EndDate IS NULL OR n.DateAdded <= p_EndDate)
     ORDER BY n.DateAdded DESC, n.NotificationId DESC

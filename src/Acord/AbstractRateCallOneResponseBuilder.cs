@@ -204,7 +204,7 @@ namespace CysaRio.AgencyPortal.Logic.Acord
 						NumericValue = new NumericValue { FormatCurrencyAmt = new FormatCurrencyAmt { Amt = "0" } }
 					};
 
-					foreach (var coverage in vehicle.Coverages.Where(c => !c.IsDeleted))
+					foreach (var coverage in (vehicle.Coverages ?? []).Where(c => !c.IsDeleted))
 					{
 						var limit         = coverageLimits.FirstOrDefault(l => l.CoverageLimitId  == coverage.CoverageLimitId);
 						var coverageCode  = coverageCodes.FirstOrDefault(c => c.CoverageCodeId == coverage.CoverageCodeId);

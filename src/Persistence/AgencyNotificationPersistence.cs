@@ -96,8 +96,8 @@ namespace CysaRio.AgencyPortal.Logic.Persistence
             // Rounds the page count up, e.g. 23 records at page size 10 gives 3; a PageSize of 0
             // throws on the division, and over 32767 pages overflows Int16.
             output.PageCount = (int)System.Convert.ToInt16(System.Math.Ceiling(System.Convert.ToDecimal(output.RecordCount) / output.PageSize));
-            // A short lifetime of 5 lets paged lists drift from writes, since no write path
-            // removes these keys.
+            // A short lifetime of 5 lets paged lists drift from inserts, since only updates,
+            // archives and deletes remove these keys.
             ToCache(cacheKey, output, 5);
 
             return output;
@@ -143,7 +143,7 @@ namespace CysaRio.AgencyPortal.Logic.Persistence
 
         /// <summary>
         /// The cached copy is dropped before the write so a later read reloads from the database;
-        /// the paged and per-office lists are not cleared here.
+        /// after it the whole region goes, since any agent's office list may hold the notice.
         /// </summary>
         public void UpdateNotification(AgencyNotification notification)
         {
@@ -160,6 +160,7 @@ namespace CysaRio.AgencyPortal.Logic.Persistence
                 notification.AllOffices,
                 notification.FirstRead,
                 notification.ProducerCodeList);
+            RemoveAll();
         }
 
         public void ArchiveNotification(int notificationId)
@@ -167,6 +168,8 @@ namespace CysaRio.AgencyPortal.Logic.Persistence
             string cacheKey = $"{notificationId}";
             RemoveItem(cacheKey);
             _notificationProvider.ArchiveAgencyNotification(notificationId);
+            // Every agent's office list may hold the notice, so the whole region goes.
+            RemoveAll();
         }
 
         public void DeleteNotification(int notificationId)
@@ -174,6 +177,7 @@ namespace CysaRio.AgencyPortal.Logic.Persistence
             string cacheKey = $"{notificationId}";
             RemoveItem(cacheKey);
             _notificationProvider.DeleteAgencyNotification(notificationId);
+            RemoveAll();
         }
 
         /// <summary>

@@ -130,7 +130,8 @@ namespace CysaRio.AgencyPortal.Logic.Persistence
 		public int InsertFirewallRule(DriverFirewallRule rule)
 		{
 			// The cache is cleared before the provider call, so even if the insert fails the next
-			// read comes from the database.
+			// read comes from the database, and again after it, so a read that ran during the
+			// insert does not keep the old list.
 			RemoveAll();
 
 			// A null RuleName or County is sent as an empty string, so the stored value can never
@@ -139,6 +140,7 @@ namespace CysaRio.AgencyPortal.Logic.Persistence
 				rule.IsEnabled, rule.AllDrivers, rule.LicenseStatusId, rule.AgeStart, rule.AgeEnd, rule.ExpirenceStart,
 				rule.ExperienceEnd, rule.PointsStart, rule.PointsEnd, rule.AllowLiability, rule.AllowPhysicalDamage,
 				rule.County ?? string.Empty);
+			RemoveAll();
 
 			// The new id is written back onto the passed rule, so the caller's object can go
 			// straight into an update.
@@ -152,13 +154,14 @@ namespace CysaRio.AgencyPortal.Logic.Persistence
 		public void UpdateFirewallRule(DriverFirewallRule rule)
 		{
 			// Deleting goes through this update with IsDeleted set, so it invalidates the cached
-			// list in the same way.
+			// list in the same way, before the write and after it.
 			RemoveAll();
 
 			this.ruleProvider.UpdateDriverFirewallRule(rule.FirewallRuleId, rule.ProgramId, rule.RuleName ?? string.Empty, rule.Priority,
 				rule.IsEnabled, rule.AllDrivers, rule.LicenseStatusId, rule.AgeStart, rule.AgeEnd, rule.ExpirenceStart,
 				rule.ExperienceEnd, rule.PointsStart, rule.PointsEnd, rule.AllowLiability, rule.AllowPhysicalDamage,
 				rule.County ?? string.Empty, rule.IsDeleted);
+			RemoveAll();
 		}
 	}
 }

@@ -304,8 +304,8 @@ public class ProgramManagementPersistence : AbstractPersistence, IProgramManagem
 
     public void UpdateProgramDetails(ProgramDetails programDetails)
     {
-        // The cache is cleared before the write, so a read that runs between the clear and the
-        // write can cache stale rows again.
+        // The cache is cleared before the write and again after it, so a read that runs between
+        // the two cannot keep stale rows.
         RemoveAll();
         _provider.UpdateProgramDetails(
             programId: programDetails.ProgramId,
@@ -319,6 +319,7 @@ public class ProgramManagementPersistence : AbstractPersistence, IProgramManagem
             maxDrivers: programDetails.MaxDrivers,
             maxVehicles: programDetails.MaxVehicles
         );
+        RemoveAll();
 
     }
 
@@ -382,6 +383,7 @@ public class ProgramManagementPersistence : AbstractPersistence, IProgramManagem
             maxDrivers: county.MaxDrivers,
             maxVehicles: county.MaxVehicles
         );
+        RemoveAll();
     }
 
     public void UpdateZipCode(ZipCodeDetails zip)
@@ -399,6 +401,7 @@ public class ProgramManagementPersistence : AbstractPersistence, IProgramManagem
             maxDrivers: zip.MaxDrivers,
             maxVehicles: zip.MaxVehicles
         );
+        RemoveAll();
 
     }
 
@@ -422,6 +425,7 @@ public class ProgramManagementPersistence : AbstractPersistence, IProgramManagem
             maxVehicles: model.MaxVehicles,
             resetZipCodes: model.DefaultZipCodes
         );
+        RemoveAll();
 
     }
 

@@ -119,11 +119,13 @@ public class QuoteWorkflowPersistence : AbstractPersistence
     /// </summary>
     public string TryBeginStep(string requestId, string stepId)
     {
-        // Invalidate cache since we're about to modify state
+        // Invalidate cache since we're about to modify state, and again once it is modified
         InvalidateCacheForRequest(requestId);
 
         // The provider's returned string is passed through unchanged; callers must interpret it.
-        return _provider.TryBeginStep(requestId, stepId);
+        string state = _provider.TryBeginStep(requestId, stepId);
+        InvalidateCacheForRequest(requestId);
+        return state;
     }
 
     [Obsolete("Use TryBeginStep instead, which combines IsStepCompleted, IsStepProcessing, and MarkStepStarted into a single atomic SQL operation.")]
@@ -145,6 +147,7 @@ public class QuoteWorkflowPersistence : AbstractPersistence
         InvalidateCacheForRequest(requestId);
 
         _provider.MarkStepStarted(requestId, stepId);
+        InvalidateCacheForRequest(requestId);
     }
 
     public void MarkStepCompleted(string requestId, string stepId)
@@ -153,6 +156,7 @@ public class QuoteWorkflowPersistence : AbstractPersistence
         InvalidateCacheForRequest(requestId);
 
         _provider.MarkStepCompleted(requestId, stepId);
+        InvalidateCacheForRequest(requestId);
     }
 
     public void MarkStepFailed(string requestId, string stepId, string? errorMessage)
@@ -161,6 +165,7 @@ public class QuoteWorkflowPersistence : AbstractPersistence
         InvalidateCacheForRequest(requestId);
 
         _provider.MarkStepFailed(requestId, stepId, errorMessage);
+        InvalidateCacheForRequest(requestId);
     }
 
     public void UpsertStep(QuoteWorkflowStep step)
@@ -176,6 +181,7 @@ public class QuoteWorkflowPersistence : AbstractPersistence
             completedAt: step.CompletedAt,
             errorMessage: step.ErrorMessage,
             attemptCount: step.AttemptCount);
+        InvalidateCacheForRequest(step.RequestId);
     }
 
     /// <summary>

@@ -155,17 +155,19 @@ namespace CysaRio.AgencyPortal.Logic.Persistence
         public void SetEnabled(int programId, int triggerId, int ruleId, bool isEnabled)
         {
             // The entire cache is cleared, not just the affected keys. This happens before the
-            // write, so a concurrent read can re-cache the old state.
+            // write and again after it, so a concurrent read cannot keep the old state.
             this._cache.ClearAll();
             this.provider.SetEnabled(programId, triggerId, ruleId, isEnabled);
+            this._cache.ClearAll();
         }
 
         public void AddRule(int programId, int triggerId, int ruleId)
         {
-            // Clears every cached entry before the insert, so no list keyed by program or trigger
-            // survives the change.
+            // Clears every cached entry before the insert and after it, so no list keyed by program
+            // or trigger survives the change.
             this._cache.ClearAll();
             this.provider.AddRule(programId, triggerId, ruleId);
+            this._cache.ClearAll();
         }
 
         public List<ValidatorDefinition> SelectAllValidators()
@@ -232,9 +234,11 @@ namespace CysaRio.AgencyPortal.Logic.Persistence
 
         internal void RemoveRule(int programId, int triggerId, int ruleId)
         {
-            // The whole cache is cleared before the delete, as in the other write methods.
+            // The whole cache is cleared before the delete and after it, as in the other write
+            // methods.
             this._cache.ClearAll();
             this.provider.RemoveRule(programId, triggerId, ruleId);
+            this._cache.ClearAll();
         }
     }
 }

@@ -34,9 +34,8 @@ namespace CysaRio.AgencyPortal.Logic.Providers
         public DataTable LoadAgencyNotifications(bool includeArchived, bool includeDrafts, string? titleSearch, DateTimeOffset? startDate, DateTimeOffset? endDate, int page, int pageSize)
         {
             using SqlCommand cmd = NewSproc("[Portal].[LoadAgencyNotifications]");
-            // includeDrafts is accepted by this method but never passed to the procedure, so it
-            // has no effect on the results.
             AddParameter(cmd, "@IncludeArchived", SqlDbType.Bit, includeArchived);
+            AddParameter(cmd, "@IncludeDrafts", SqlDbType.Bit, includeDrafts);
             AddParameter(cmd, "@TitleSearch", SqlDbType.NVarChar, titleSearch);
             AddParameter(cmd, "@StartDate", SqlDbType.DateTimeOffset, startDate);
             AddParameter(cmd, "@EndDate", SqlDbType.DateTimeOffset, endDate);

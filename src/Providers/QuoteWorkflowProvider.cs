@@ -230,8 +230,9 @@ namespace CysaRio.AgencyPortal.Logic.Providers
             // observe the row as absent simultaneously. SQL Server evaluates the statement atomically:
             // only zero or one INSERT row is produced per execution.
             //
-            // Two cases:
+            // Three cases:
             //   inserted=1         → no prior row existed → "Started"
+            //   inserted=0, Failed → the failed row is claimed again (AttemptCount + 1) → "Started"
             //   inserted=0, Status → prior row existed → SELECT returns its status ("Completed" or "Processing")
             const string TEXT = @"
                 INSERT INTO [Portal].[QuoteWorkflowSteps]
@@ -246,17 +247,23 @@ namespace CysaRio.AgencyPortal.Logic.Providers
 
                 IF @inserted = 0
                 BEGIN
-                    SELECT Status FROM [Portal].[QuoteWorkflowSteps]
-                    WHERE RequestId = @RequestId AND StepId = @StepId;
+                    UPDATE [Portal].[QuoteWorkflowSteps]
+                    SET Status = 'Processing', AttemptCount = AttemptCount + 1
+                    WHERE RequestId = @RequestId AND StepId = @StepId AND Status = 'Failed';
+
+                    IF @@ROWCOUNT = 1
+                        SELECT 'Started' AS Status;
+                    ELSE
+                        SELECT Status FROM [Portal].[QuoteWorkflowSteps]
+                        WHERE RequestId = @RequestId AND StepId = @StepId;
                 END
                 ELSE
                 BEGIN
                     SELECT 'Started' AS Status;
                 END";
 
-            // Exactly one of the two branches in the batch selects a single value, and
-            // ExecuteScalar reads that value. Existing rows return their stored status as-is, so
-            // 'Failed' can also come back and block a new claim.
+            // Exactly one branch in the batch selects a single value, and ExecuteScalar reads that
+            // value. Other existing rows return their stored status as-is.
             using (var command = NewCommand(TEXT))
             {
                 AddParameter(command, "@RequestId", SqlDbType.NVarChar, requestId);

@@ -272,7 +272,7 @@ namespace CysaRio.AgencyPortal.Logic.Providers
 
             // A full-name match needs both names. The single-name branches below leave out rows
             // whose first and last name both match, so such a row is reported as FullName only,
-            // not as FullName, LastName and FirstName.
+            // not as FullName, LastName and FirstName; a row missing the other name is kept.
             if (!string.IsNullOrWhiteSpace(firstName) && !string.IsNullOrWhiteSpace(lastName))
             {
                 unionParts.Add(@"
@@ -298,7 +298,7 @@ namespace CysaRio.AgencyPortal.Logic.Providers
                     FROM [Portal].[Watchlist]
                     WHERE [IsDeleted] = 0 
                       AND [LastName] = @LastName
-                      AND NOT ([FirstName] = @FirstName AND [LastName] = @LastName)");
+                      AND ([FirstName] IS NULL OR @FirstName = '' OR NOT ([FirstName] = @FirstName AND [LastName] = @LastName))");
             }
 
             if (!string.IsNullOrWhiteSpace(firstName))
@@ -311,7 +311,7 @@ namespace CysaRio.AgencyPortal.Logic.Providers
                     FROM [Portal].[Watchlist]
                     WHERE [IsDeleted] = 0 
                       AND [FirstName] = @FirstName
-                      AND NOT ([FirstName] = @FirstName AND [LastName] = @LastName)");
+                      AND ([LastName] IS NULL OR @LastName = '' OR NOT ([FirstName] = @FirstName AND [LastName] = @LastName))");
             }
 
             if (!string.IsNullOrWhiteSpace(address))
@@ -352,8 +352,8 @@ namespace CysaRio.AgencyPortal.Logic.Providers
                 }
                 else if (!string.IsNullOrWhiteSpace(lastName))
                 {
-                    // Bound only so the NOT clause in the LastName branch has a value. An empty
-                    // first name never equals a real name, so the NOT does not exclude rows.
+                    // Bound only so the NOT clause in the LastName branch has a value; that branch
+                    // lets every row through when it is empty.
                     AddParameter(c, "@FirstName", SqlDbType.VarChar, string.Empty);
                 }
                 if (!string.IsNullOrWhiteSpace(lastName))

@@ -199,15 +199,16 @@ public static class AuditServiceExtensions
         if (httpContext == null)
             return null;
 
-        // Check for forwarded IP (when behind proxy/load balancer)
+        // Check for forwarded IP (when behind proxy/load balancer); only a proxy on this machine
+        // (a loopback peer) is trusted with the header, since any client can send one.
         var forwardedFor = httpContext.Request.Headers["X-Forwarded-For"].FirstOrDefault();
-        if (!string.IsNullOrWhiteSpace(forwardedFor))
+        if (!string.IsNullOrWhiteSpace(forwardedFor) && httpContext.Connection.RemoteIpAddress is { } peer && System.Net.IPAddress.IsLoopback(peer))
         {
             return forwardedFor.Split(',')[0].Trim();
         }
 
-        // Without a forwarded header the socket peer is used, which behind a proxy is the proxy's
-        // own address.
+        // Without a trusted forwarded header the socket peer is used, which behind a proxy is the
+        // proxy's own address.
         return httpContext.Connection.RemoteIpAddress?.ToString();
     }
 

@@ -70,9 +70,9 @@ namespace CysaRio.AgencyPortal.Logic.Services
             }
             catch
             {
-                // Any failure, such as a lost connection, yields an empty list, which looks the
-                // same as an empty cache.
-                return new List<CacheItemInfo>();
+                // Any failure, such as a lost connection, reaches the caller, so it is not taken
+                // for an empty cache.
+                throw;
             }
         }
 

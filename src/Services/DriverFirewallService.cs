@@ -220,7 +220,7 @@ namespace CysaRio.AgencyPortal.Logic.Services
                     return response;
                 }
 
-                rules.RemoveAll(r => !r.IsEnabled);
+                rules.RemoveAll(r => !r.IsEnabled || r.IsDeleted);
                 rules.RemoveAll(r => r.ProgramId != programId);
 
                 if (rules.IsNullOrEmpty())
@@ -308,9 +308,8 @@ namespace CysaRio.AgencyPortal.Logic.Services
 
                         int experienceMatch = age.Years;
                         int experienceStart = rules[x].ExpirenceStart;
-                        // Unlike AgeEnd, an ExperienceEnd of 0 stays 0 and is not widened to an
-                        // open bound.
-                        int experienceEnd = rules[x].ExperienceEnd;
+                        // As with AgeEnd, an ExperienceEnd of 0 means no upper bound.
+                        int experienceEnd = rules[x].ExperienceEnd == 0 ? 500 : rules[x].ExperienceEnd;
 
                         if (experienceMatch.Between(experienceStart, experienceEnd) == false)
                             continue;

@@ -40,8 +40,8 @@ public class PermissionService : IPermissionService
     {
         var response = new ServiceResponse<GetRolePermissionsResponse>();
         
-        // On any exception the error is only logged: the caller gets a response with no data and
-        // no error added, unlike the agency and catalog services, which add the message.
+        // On any exception the error is logged and its message added to the response, as in the
+        // agency and catalog services.
         try
         {
             // Every stored permission is listed, granted or not; IsGranted marks only those the
@@ -70,6 +70,7 @@ public class PermissionService : IPermissionService
         catch (Exception ex)
         {
             _logger.LogError(ex, "Error getting role permissions for role {RoleId}", request.RequestData.RoleId);
+            response.AddError(ex.Message);
         }
         
         return response;
@@ -143,6 +144,7 @@ public class PermissionService : IPermissionService
         catch (Exception ex)
         {
             _logger.LogError(ex, "Error getting permissions by category");
+            response.AddError(ex.Message);
         }
         
         return response;
@@ -150,7 +152,7 @@ public class PermissionService : IPermissionService
 
     /// <summary>
     /// Returns persisted entities as they are; on failure ResponseData stays at its default and
-    /// only a log entry records the error.
+    /// the response carries the error.
     /// </summary>
     public ServiceResponse<List<Permission>> GetAllPermissions()
     {
@@ -164,6 +166,7 @@ public class PermissionService : IPermissionService
         catch (Exception ex)
         {
             _logger.LogError(ex, "Error getting all permissions");
+            response.AddError(ex.Message);
         }
         
         return response;

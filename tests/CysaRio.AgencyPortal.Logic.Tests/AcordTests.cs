@@ -103,6 +103,7 @@ public class AcordTests
     {
         var quote = Convert();
         foreach (var coverage in quote.Vehicles.SelectMany(X => X.Coverages)) coverage.Premium = 100m;
+        quote.Vehicles[1].Coverages = null;
         var plans = catalogs.GetPaymentPlans(1, 1);
         var plan = plans.Single(X => X.Term == 12 && X.IsDefault);
         var builder = serializers.GetResponseBuilder(catalogs);
@@ -119,6 +120,7 @@ public class AcordTests
         Assert.Equal(("2026-12-20", "12"), (read.PersPolicy.ContractTerm.EffectiveDt, read.PersPolicy.ContractTerm.DurationPeriod.NumUnits));
         Assert.Equal(new[] { "POLFE", "BI", "COLL" }, read.PersAutoLineBusiness.PersVeh[0].Coverage.Select(X => X.CoverageCd));
         Assert.Equal("200", read.PersAutoLineBusiness.PersVeh[0].FullTermAmt.Amt.Split('.')[0]);
+        Assert.Equal(("POLFE", "0"), (read.PersAutoLineBusiness.PersVeh[1].Coverage.Single().CoverageCd, read.PersAutoLineBusiness.PersVeh[1].FullTermAmt.Amt));
         Assert.Equal("Check the garaging ZIP", read.MsgStatus.Single().MsgErrorCd);
 
         var error = new XmlDocument();

@@ -40,8 +40,8 @@ public class AgencyNotificationTests
         Assert.False(service.SaveNotification(new(second)).HasErrors);
         Assert.Equal("Changed", service.GetNotificationById(new(second.NotificationId)).ResponseData.Message);
 
-        List<int> Ids(bool archived, int pageSize = 10) => service.GetNotifications(new(new NotificationFilter
-            { TitleSearch = title.ToUpper(), IncludeArchived = archived, PageSize = pageSize })).ResponseData.List.Select(n => n.NotificationId).ToList();
+        List<int> Ids(bool archived, bool drafts = true) => service.GetNotifications(new(new NotificationFilter
+            { TitleSearch = title.ToUpper(), IncludeArchived = archived, IncludeDrafts = drafts, PageSize = 10 })).ResponseData.List.Select(n => n.NotificationId).ToList();
         var page = service.GetNotifications(new(new NotificationFilter { TitleSearch = title, PageSize = 1, Page = 2 })).ResponseData;
         Assert.Equal((2, 2, first.NotificationId), (page.RecordCount, page.PageCount, page.List.Single().NotificationId));
 
@@ -52,6 +52,12 @@ public class AgencyNotificationTests
         Assert.False(service.DeleteNotification(new(second.NotificationId)).HasErrors);
         Assert.Equal([first.NotificationId], Ids(true));
         Assert.True(service.GetNotificationById(new(second.NotificationId)).HasErrors);
+
+        var draft = New(title + " three");
+        draft.IsDraft = true;
+        service.SaveNotification(new(draft));
+        Assert.Equal([draft.NotificationId, first.NotificationId], Ids(true));
+        Assert.Equal([first.NotificationId], Ids(true, drafts: false));
     }
 
     [Fact]
@@ -73,6 +79,9 @@ public class AgencyNotificationTests
         Assert.False(service.MarkNotificationAsRead(new(new MarkNotificationAsReadRequest { NotificationId = mine, OfficeCode = office, AgentId = reader })).HasErrors);
         Assert.Equal([(mine, true, reader)], Seen(reader));
         Assert.Equal([(mine, false, null)], Seen(other));
+
+        Assert.False(service.DeleteNotification(new(mine)).HasErrors);
+        Assert.Empty(Seen(reader));
     }
 
     [Fact]

@@ -95,12 +95,13 @@ public class AuditTests
     }
 
     [Theory]
-    [InlineData("203.0.113.7, 10.0.0.2", "203.0.113.7")]
-    [InlineData(null, "192.0.2.1")]
-    public void TheClientIpIsTheFirstForwardedEntryElseTheRemoteAddress(string forwardedFor, string expected)
+    [InlineData("127.0.0.1", "203.0.113.7, 10.0.0.2", "203.0.113.7")]
+    [InlineData("192.0.2.1", "203.0.113.7", "192.0.2.1")]
+    [InlineData("192.0.2.1", null, "192.0.2.1")]
+    public void TheClientIpIsTheFirstForwardedEntryFromALocalProxyElseTheRemoteAddress(string remote, string forwardedFor, string expected)
     {
         var context = new DefaultHttpContext();
-        context.Connection.RemoteIpAddress = IPAddress.Parse("192.0.2.1");
+        context.Connection.RemoteIpAddress = IPAddress.Parse(remote);
         if (forwardedFor != null)
             context.Request.Headers["X-Forwarded-For"] = forwardedFor;
         Assert.Equal(expected, context.GetClientIpAddress());

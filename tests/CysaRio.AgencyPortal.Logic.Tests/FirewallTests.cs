@@ -74,6 +74,22 @@ public class FirewallTests
     }
 
     [Fact]
+    public void AnExperienceRuleWithoutAnUpperBoundMatchesEveryDriverLicensedLongEnough()
+    {
+        var service = NewDriverService(new NullCacheProvider());
+        int program = Db.UniqueId();
+        service.SaveRule(new ServiceRequest<DriverFirewallRule>(new DriverFirewallRule
+            { ProgramId = program, RuleName = "Three years on", IsEnabled = true, ExpirenceStart = 3, AllowPhysicalDamage = true }));
+
+        bool Acceptable(int yearsLicensed) => service.EvaluateDriver(new ServiceRequest<EvaluateDriverRequest>(new EvaluateDriverRequest
+        {
+            ProgramId = program, Vehicle = NewVehicle("Honda", 2020), EffectiveDate = DateTime.Today,
+            Driver = new Driver { DateOfBirth = DateTime.Today.AddYears(-40), LicenseInfo = new License { DateLicensed = DateTime.Today.AddYears(-yearsLicensed) } }
+        })).ResponseData.IsAcceptable;
+        Assert.Equal((false, true), (Acceptable(10), Acceptable(1)));
+    }
+
+    [Fact]
     public void EvaluatingADriverLeavesTheCachedRulesOfOtherPrograms()
     {
         // The one key of every program's rules, shared with other runs over other databases: cleared before and after.

@@ -109,6 +109,10 @@ public class QuoteRecordTests
         Assert.Equal(("Completed", null, 1), (steps[0].Status, steps[0].ErrorMessage, steps[0].AttemptCount));
         Assert.NotNull(steps[0].CompletedAt);
         Assert.Equal(("Failed", "carrier down", 1), (steps[1].Status, steps[1].ErrorMessage, steps[1].AttemptCount));
+
+        Assert.Equal("Started", workflow.TryBeginStep(new ServiceRequest<StepIdentifier>(new StepIdentifier(requestId, "Bind"))).ResponseData);
+        var retried = workflow.GetAllSteps(new ServiceRequest<string>(requestId)).ResponseData[1];
+        Assert.Equal(("Processing", 2), (retried.Status, retried.AttemptCount));
     }
 
     [Fact]

@@ -141,6 +141,19 @@ public class QuoteValidationTests
     }
 
     [Fact]
+    public void DeletedVehiclesAndCoveragesCountForNoCoverageRule()
+    {
+        var quote = ValidQuote();
+        quote.Vehicles[0].Coverages[3].IsDeleted = true;
+        quote.Vehicles[1].Coverages = [Cov(1001, 1), Cov(1002, 3), new() { CoverageCodeId = 1006, CoverageLimitId = 4, IsDeleted = true }];
+        var removed = NewVehicle(3);
+        (removed.IsDeleted, removed.Coverages) = (true, [Cov(1003, 1)]);
+        quote.Vehicles.Add(removed);
+
+        Assert.Equal(["Comprehensive Requires Collision|Vehicle|v1"], Validate(quote).Failures);
+    }
+
+    [Fact]
     public void DatesFailInThePastTooFarAheadAndBirthAfterTheEffectiveDate()
     {
         var quote = ValidQuote();

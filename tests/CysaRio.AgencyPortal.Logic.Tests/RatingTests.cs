@@ -175,14 +175,17 @@ public class RatingTests
     }
 
     [Fact]
-    public void CAGoodDriverMarksACleanDriverAndNotOneWithARecentDUI()
+    public void CAGoodDriverMarksACleanDriverAndOneRenewedInTimeAndNotOneWithARecentDUIOrALateRenewal()
     {
-        Driver clean = NewDriver(40), dui = NewDriver(40);
+        Driver clean = NewDriver(40), dui = NewDriver(40), renewed = NewDriver(40), late = NewDriver(40);
         dui.Violations = [NewViolation(6, DateTime.Today.AddYears(-1), DateTime.Today.AddMonths(-10))];
-        var quote = NewQuote(QuoteType.NewBusiness, "", clean, dui);
+        var expired = DateTime.Today.AddYears(-1);
+        renewed.Violations = [NewViolation(3, expired, expired), NewViolation(4, expired.AddDays(1), expired.AddDays(1))];
+        late.Violations = [NewViolation(3, expired, expired), NewViolation(4, expired.AddDays(60), expired.AddDays(60))];
+        var quote = NewQuote(QuoteType.NewBusiness, "", clean, dui, renewed, late);
         (quote.ProgramId, quote.ProgramVersionId) = (1, 1);
 
-        Assert.Equal([true, false], new GoodDriverTransformer(catalog).Transform(quote).Drivers.Select(X => X.IsGoodDriver));
+        Assert.Equal([true, false, true, false], new GoodDriverTransformer(catalog).Transform(quote).Drivers.Select(X => X.IsGoodDriver));
     }
 
     [Fact]

@@ -74,6 +74,21 @@ public class WatchlistTests
     }
 
     [Fact]
+    public void OneNameMatchesAnEntryThatHasNoOtherName()
+    {
+        var persistence = new WatchlistPersistence(new WatchlistProvider(TestSettings.SqlConnection), new NullCacheProvider());
+        var service = NewService(new NullCacheProvider());
+        string first = TestSettings.Unique("F"), last = TestSettings.Unique("L");
+        int noFirst = persistence.SaveWatchlist(new Watchlist { LastName = last, ReasonCodeId = 1 });
+        int noLast = persistence.SaveWatchlist(new Watchlist { FirstName = first, LastName = null, ReasonCodeId = 1 });
+
+        List<(int, string)> Matches(DriverMatchRequest request) =>
+            service.FindDriverMatches(new ServiceRequest<DriverMatchRequest>(request)).ResponseData.Select(X => (X.WatchlistId, X.FieldName)).ToList();
+        Assert.Equal([(noFirst, "LastName")], Matches(new DriverMatchRequest { LastName = last }));
+        Assert.Equal([(noLast, "FirstName")], Matches(new DriverMatchRequest { FirstName = first, LastName = TestSettings.Unique("L") }));
+    }
+
+    [Fact]
     public void ADeletedEntryIsGoneByIdFromACachedService()
     {
         var cache = new RedisCacheProvider(ConnectionMultiplexer.Connect(Environment.GetEnvironmentVariable("PORTAL_REDIS") ?? "127.0.0.1:6379"), new MemoryCache(new MemoryCacheOptions()));

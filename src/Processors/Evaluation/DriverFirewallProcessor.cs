@@ -82,8 +82,8 @@ namespace CysaRio.AgencyPortal.Logic.Processors.Evaluation
             if (allRules.IsNullOrEmpty())
                 return true;
 
-            // Filter out disabled rules
-            allRules.RemoveAll(r => !r.IsEnabled);
+            // Filter out disabled and deleted rules
+            allRules.RemoveAll(r => !r.IsEnabled || r.IsDeleted);
 
             // Sort rules by priority (higher number first), then by DateAdded (newest first)
             allRules = allRules

@@ -336,9 +336,23 @@ public class CAGoodDriver : AbstractTransformationRule<Quote>
                 continue;
             }
 
-            // Only the suspension, reinstatement, expiration and renewal codes disqualify; note a
-            // reinstatement or renewal itself also counts.
+            // Only the suspension, reinstatement, expiration and renewal codes are looked at.
             if (Array.IndexOf(excludedViolations, result?.Code ?? string.Empty) < 0)
+            {
+                continue;
+            }
+
+            // A reinstatement or renewal does not count itself: it clears a suspension it follows,
+            // or an expiration it follows within 30 days.
+            if (result.Code is "Reinstatement from suspension" or "Renewal of expired license")
+            {
+                continue;
+            }
+
+            var clearedBy = result.Code == "Expiration" ? "Renewal of expired license" : "Reinstatement from suspension";
+            var clearedUntil = result.Code == "Expiration" ? violation.IncidentDate.AddDays(30) : DateTime.MaxValue;
+            if (driver.Violations.Any(X => !X.IsDeleted && X.IncidentDate > violation.IncidentDate && X.IncidentDate <= clearedUntil
+                    && ViolationList(ProgramId, ProgramVersionId).FirstOrDefault(V => V.ViolationListId == X.ViolationListId)?.Code == clearedBy))
             {
                 continue;
             }

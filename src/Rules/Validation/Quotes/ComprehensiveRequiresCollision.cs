@@ -30,13 +30,12 @@ public class ComprehensiveRequiresCollision : PortalValidationRule<Quote>
             // A vehicle with no coverages is skipped here.
             if (vehicle.Coverages.IsNullOrEmpty()) continue;
 
-            // Only the first entry with each code is used, and deleted coverages are not filtered
-            // out.
-            var comprehensive = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1006);
+            // Only the first entry with each code is used, and deleted coverages are left out.
+            var comprehensive = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1006 && !cov.IsDeleted);
             // A limit of 0 counts as no comprehensive, so there is nothing to check.
             if (comprehensive == null || comprehensive.CoverageLimitId == 0) continue;
 
-            var collision = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1007);
+            var collision = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1007 && !cov.IsDeleted);
             // A missing collision entry and one with limit 0 are treated alike.
             if (collision == null || collision.CoverageLimitId == 0)
             {

@@ -88,7 +88,7 @@ public class DriversLicenseFormat(IValidator<Quote> parent) : PortalValidationRu
     private const string vermont = "^[0-9]{7}[A]{1}$";
     private const string virginIslands = "^[A-Za-z]{1}[0-9]{9,12}$";
     private const string virginIslands2 = "^[0-9]{9,10}$";
-    private const string washington = "[A-Za-z]{3}[A-Za-z0-9]{9}$";
+    private const string washington = "^[A-Za-z]{3}[A-Za-z0-9]{9}$";
     private const string washington2 = "^[A-Za-z]{1}[A-Za-z*]{6}[0-9]{3}[A-Za-z0-9]{2}$";
     private const string washington3 = "^[A-Za-z]{1}[A-Za-z*]{7}[A-Za-z0-9]{1}[0-9]{1}[A-Za-z*]{1}[A-Za-z0-9]{2}$";
     private const string washington4 = "^[A-Za-z]{1}[A-Za-z*]{6}[A-Za-z0-9]{5}$";

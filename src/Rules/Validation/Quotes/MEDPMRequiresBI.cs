@@ -21,8 +21,8 @@ namespace CysaRio.AgencyPortal.Logic.Rules.Validation.Quotes
                 return true;
             }
 
-            // Every vehicle in the list is checked, with no deleted-flag filter applied here.
-            foreach (var vehicle in subject.Vehicles)
+            // Deleted vehicles are skipped, as in the other vehicle rules.
+            foreach (var vehicle in subject.Vehicles.Where(v => !v.IsDeleted))
             {
                 // A vehicle with no coverages cannot carry Medical Payments, so it is skipped.
                 if (vehicle.Coverages.IsNullOrEmpty())

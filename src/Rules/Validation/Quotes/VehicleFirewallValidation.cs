@@ -19,7 +19,9 @@ public class VehicleFirewallValidation(IValidator<Quote> parent) : PortalValidat
 
     public override bool ExecuteValidation(Quote subject, params object[] additionalParameters)
     {
-        // Vehicles is read without a null check, so a null list throws here.
+        // A null vehicle list passes.
+        if (subject.Vehicles == null) return true;
+
         foreach (Vehicle vehicle in subject.Vehicles.Where(X => !X.IsDeleted))
         {
             // A missing metadata value becomes an empty string and passes. Only a value equal to
