@@ -145,12 +145,14 @@ public class QuoteValidationTests
     {
         var quote = ValidQuote();
         quote.Vehicles[0].Coverages[3].IsDeleted = true;
-        quote.Vehicles[1].Coverages = [Cov(1001, 1), Cov(1002, 3), new() { CoverageCodeId = 1006, CoverageLimitId = 4, IsDeleted = true }];
+        quote.Vehicles[1].Coverages = [new() { CoverageCodeId = 1001, CoverageLimitId = 1, IsDeleted = true }, Cov(1002, 3),
+            new() { CoverageCodeId = 1006, CoverageLimitId = 4, IsDeleted = true }];
         var removed = NewVehicle(3);
         (removed.IsDeleted, removed.Coverages) = (true, [Cov(1003, 1)]);
         quote.Vehicles.Add(removed);
 
-        Assert.Equal(["Comprehensive Requires Collision|Vehicle|v1"], Validate(quote).Failures);
+        Assert.Equal(["Comprehensive Requires Collision|Vehicle|v1", "Property Damage Coverage Requires Bodily Injury Coverage|Vehicle|v2"],
+            Validate(quote).Failures);
     }
 
     [Fact]

@@ -30,12 +30,12 @@ namespace CysaRio.AgencyPortal.Logic.Rules.Validation.Quotes
                     continue;
                 }
 
-                var medicalPayments = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1003);
+                var medicalPayments = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1003 && !cov.IsDeleted);
                 // A missing Medical Payments entry or limit id 0 counts as no coverage, so Bodily
                 // Injury is not required.
                 if (medicalPayments is not null && medicalPayments.CoverageLimitId != 0)
                 {
-                    var bodilyInjury = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1001);
+                    var bodilyInjury = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1001 && !cov.IsDeleted);
                     // A missing Bodily Injury entry is treated the same as limit id 0, and both
                     // fail.
                     if ((bodilyInjury?.CoverageLimitId ?? 0) == 0)

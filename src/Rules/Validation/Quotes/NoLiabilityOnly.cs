@@ -29,14 +29,14 @@ public class NoLiabilityOnly(IValidator<Quoting.Framework.Entities.Quote> parent
             if (vehicle.Coverages.IsNullOrEmpty()) continue;
 
             // Coverage code 1001 = BI, 1006 = PD
-            var bi = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1001);
+            var bi = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1001 && !cov.IsDeleted);
             // A coverage row with limit id 0 counts as absent, the same as having no row for that
             // code.
             if(bi != null && bi.CoverageLimitId != 0)
             {
                 // When code 1006 is missing, ?. and ?? turn it into 0, so a missing row fails the
                 // same way as a zero limit.
-                int pip = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1006)?.CoverageLimitId ?? 0;
+                int pip = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1006 && !cov.IsDeleted)?.CoverageLimitId ?? 0;
                 if (pip == 0)
                 {
                    Fail($"Vehicle {vehicle.VehicleNumber} must have Physical Damage (Comprehensive) coverage to have Bodily Injury coverage", QuoteScope.Quote, string.Empty, RuleName);

@@ -28,12 +28,12 @@ public class NoPhysicalDamageOnly(IValidator<Quoting.Framework.Entities.Quote> p
             if (vehicle.Coverages.IsNullOrEmpty()) continue;
 
             // Coverage code 1001 = BI, 1006 = PD
-            var pip = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1006);
+            var pip = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1006 && !cov.IsDeleted);
             if(pip != null && pip.CoverageLimitId != 0)
             {
                 // A missing 1001 row and a 1001 row with limit id 0 both fail. Failures are scoped
                 // to the whole quote with an empty id.
-                if ((vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1001)?.CoverageLimitId ?? 0) == 0)
+                if ((vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1001 && !cov.IsDeleted)?.CoverageLimitId ?? 0) == 0)
                 {
                    Fail($"Vehicle {vehicle.VehicleNumber} must have Bodily Injury coverage to have Physical Damage (Comprehensive) coverage", QuoteScope.Quote, string.Empty, RuleName);
                 }

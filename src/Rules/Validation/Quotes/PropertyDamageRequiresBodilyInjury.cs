@@ -28,11 +28,11 @@ public class PropertyDamageRequiresBodilyInjury(IValidator<Quoting.Framework.Ent
             if (vehicle.Coverages.IsNullOrEmpty()) continue;
 
             // Coverage code 1001 = BI, 1002 = PD
-            var pd = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1002);
+            var pd = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1002 && !cov.IsDeleted);
             if(pd != null && pd.CoverageLimitId != 0)
             {
                 // A missing 1001 row and a 1001 row with limit id 0 are treated alike.
-                if ((vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1001)?.CoverageLimitId ?? 0) == 0)
+                if ((vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1001 && !cov.IsDeleted)?.CoverageLimitId ?? 0) == 0)
                 {
                     Fail($"Vehicle {vehicle.VehicleNumber} must have Bodily Injury coverage to have Property Damage coverage", QuoteScope.Vehicle, vehicle.Uuid ?? string.Empty, RuleName);
                 }

@@ -38,7 +38,7 @@ namespace CysaRio.AgencyPortal.Logic.Rules.Validation.Quotes
                 {
                     if (!vehicle.Coverages.IsNullOrEmpty())
                     {
-                        var biCoverage = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1001);
+                        var biCoverage = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1001 && !cov.IsDeleted);
                         // A limit id of zero means no limit is selected, which counts as no
                         // coverage.
                         if (biCoverage != null && biCoverage.CoverageLimitId != 0)

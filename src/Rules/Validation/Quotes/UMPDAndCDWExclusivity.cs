@@ -27,9 +27,9 @@ namespace CysaRio.AgencyPortal.Logic.Rules.Validation.Quotes
                 if (!vehicle.Coverages.IsNullOrEmpty())
                 {
                     // Coverage code 1005 = Uninsured Motorist Property Damage (UMPD)
-                    var umpdCoverage = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1005);
+                    var umpdCoverage = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1005 && !cov.IsDeleted);
                     // Coverage code 1008 = Collision Deductible Waiver (CDW)
-                    var cdwCoverage = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1008);
+                    var cdwCoverage = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1008 && !cov.IsDeleted);
 
                     // A coverage row with limit id zero counts as not chosen, so a zeroed row
                     // never triggers the conflict.

@@ -28,14 +28,14 @@ namespace CysaRio.AgencyPortal.Logic.Rules.Validation.Quotes
                 if (!vehicle.Coverages.IsNullOrEmpty())
                 {
                     // Coverage code 1004 = UM_BODILY_INJURY
-                    var umCoverage = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1004);
+                    var umCoverage = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1004 && !cov.IsDeleted);
 
                     // If UM coverage exists (has a limit selected)
                     if (umCoverage != null && umCoverage.CoverageLimitId != 0)
                     {
                         // Check if BI (Bodily Injury) coverage exists with a limit
                         // Coverage code 1001 = BI_LIABILITY
-                        var biCoverage = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1001);
+                        var biCoverage = vehicle.Coverages.FirstOrDefault(cov => cov.CoverageCodeId == 1001 && !cov.IsDeleted);
 
                         // A missing bodily injury row and a zero limit id both count as no
                         // coverage.
