@@ -63,26 +63,34 @@ namespace CysaRio.AgencyPortal.Logic.PdfWrappers
 
             try
             {
-                PDFStamper = new PdfStamper(PDFReader, PDFStream);
+                try
+                {
+                    PDFStamper = new PdfStamper(PDFReader, PDFStream);
 
+                }
+                catch (Exception exception)
+                {
+                    throw new InvalidOperationException("Error.", exception);
+                }
+
+                var fields = PDFStamper.AcroFields;
+                // Fields are set after the stamper exists, since SetField writes through PDFStamper.
+                this.SetPdfFields();
+
+
+                // Appearances are generated before flattening so the filled values show in the
+                // flattened output.
+                fields.GenerateAppearances = true;
+                PDFStamper.FormFlattening = true;
+
+                // Closing the stamper writes the finished PDF into PDFStream.
+                PDFStamper.Close();
             }
-            catch (Exception exception)
+            finally
             {
-                throw new InvalidOperationException("Error.", exception);
+                // The template reader is released whether or not the PDF was written.
+                PDFReader.Close();
             }
-
-            var fields = PDFStamper.AcroFields;
-            // Fields are set after the stamper exists, since SetField writes through PDFStamper.
-            this.SetPdfFields();
-
-
-            // Appearances are generated before flattening so the filled values show in the
-            // flattened output.
-            fields.GenerateAppearances = true;
-            PDFStamper.FormFlattening = true;
-
-            // Closing the stamper writes the finished PDF into PDFStream.
-            PDFStamper.Close();
         }
 
         public virtual void Save(string pathToFile)

@@ -49,21 +49,29 @@ namespace CysaRio.AgencyPortal.Logic.Wrappers
             PDFStream = new MemoryStream();
             try
             {
-                PDFStamper = new PdfStamper(PDFReader, PDFStream);
+                try
+                {
+                    PDFStamper = new PdfStamper(PDFReader, PDFStream);
+                }
+                catch (Exception ex)
+                {
+                    throw new InvalidOperationException("Error.", ex);
+                }
+                AcroFields fields = PDFStamper.AcroFields;
+                // Fields are set before flattening so the values are baked into the page content;
+                // after Close the form is no longer editable.
+                LoadData();
+                fields.GenerateAppearances = true;
+                PDFStamper.FormFlattening = true;
+                // Closing the stamper writes the finished document into the memory stream; until then
+                // ToByteArray would return an incomplete PDF.
+                PDFStamper.Close();
             }
-            catch (Exception ex)
+            finally
             {
-                throw new InvalidOperationException("Error.", ex);
+                // The template reader is released whether or not the PDF was written.
+                PDFReader.Close();
             }
-            AcroFields fields = PDFStamper.AcroFields;
-            // Fields are set before flattening so the values are baked into the page content;
-            // after Close the form is no longer editable.
-            LoadData();
-            fields.GenerateAppearances = true;
-            PDFStamper.FormFlattening = true;
-            // Closing the stamper writes the finished document into the memory stream; until then
-            // ToByteArray would return an incomplete PDF.
-            PDFStamper.Close();
         }
 
         /// <summary>
