@@ -41,6 +41,12 @@ if ! pg_lsclusters -h | grep -q "^$PG_VERSION main"; then
 fi
 if ! pg_lsclusters -h | grep -q "^$PG_VERSION main .* online"; then
     log "starting PostgreSQL $PG_VERSION"
+    # A stopped postmaster that nobody reaped (a zombie) still holds the socket lock file: drop such locks.
+    for lock in /var/run/postgresql/.s.PGSQL.*.lock; do
+        [ -e "$lock" ] || continue
+        pid="$(head -1 "$lock")"
+        [ -r "/proc/$pid/stat" ] && [ "$(awk '{print $3}' "/proc/$pid/stat")" != Z ] || rm -f "$lock"
+    done
     pg_ctlcluster "$PG_VERSION" main start
 fi
 for _ in $(seq 1 30); do pg_isready -q -h 127.0.0.1 -p 5432 && break; sleep 1; done
